@@ -1,0 +1,45 @@
+namespace CALVABEX {
+    using System;
+
+    public partial class MainForm {
+
+        static readonly string[] domainNames = { null, "First Play", "VMG-Menu", "VTS-Menu", "Title", "Stop" };
+
+        /// <summary>
+        /// Refreshes the status bar from the play state, the position on the disc and the
+        /// current video attributes.
+        /// </summary>
+        void a1()
+        {
+            bool open = this.dvdInfo != null;
+            // in a menu or a still the title and chapter panels are left to the DVD events
+            if (this.menuMode == D0.B3) {
+                this.statusBarPanel1.Text = open ? this.currentTitle.ToString() : null;
+                this.statusBarPanel1.ToolTipText = "Title number";
+                this.statusBarPanel5.Text = open ? this.currentChapter.ToString() : null;
+                this.statusBarPanel5.ToolTipText = "Chapter";
+            }
+            this.statusBarPanel2.Text = open ? string.Format("{0:00}:{1:00}:{2:00}:{3:00}",
+                this.totalTime.A5, this.totalTime.B5, this.totalTime.C5, this.totalTime.D5) : null;
+            switch (this.playState) {
+                case C0.C2: this.statusBarPanel6.Text = "Playing"; break;
+                case C0.D2: this.statusBarPanel6.Text = "Paused"; break;
+                case C0.E2: this.statusBarPanel6.Text = "Stopped"; break;
+                default: this.statusBarPanel6.Text = null; break;
+            }
+            int domain = (int)this.currentDomain;
+            this.statusBarPanel9.Text = open && domain > 0 && domain < domainNames.Length ? domainNames[domain] : null;
+
+            A3.VideoAttributes video = default(A3.VideoAttributes);
+            if (!open || this.dvdInfo.GetCurrentVideoAttributes(ref video) < 0) {
+                this.statusBarPanel7.Text = this.statusBarPanel10.Text = this.statusBarPanel4.Text = this.statusBarPanel8.Text = null;
+                return;
+            }
+            this.statusBarPanel7.Text = string.Format("{0}x{1}", video.SourceResolutionX, video.SourceResolutionY);
+            this.statusBarPanel10.Text = string.Format("{0}:{1}", video.AspectX, video.AspectY);
+            this.statusBarPanel4.Text = string.Format("{0} fps", video.FrameRate);
+            this.statusBarPanel8.Text = video.Compression == A3.VideoCompression.Mpeg2 ? "MPEG-2"
+                : video.Compression == A3.VideoCompression.Mpeg1 ? "MPEG-1" : "Other";
+        }
+    }
+}

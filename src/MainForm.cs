@@ -518,6 +518,8 @@ namespace CALVABEX {
             // 
             // statusBar1
             // 
+            // system colours as a native status bar has, not the form's black
+            this.statusBar1.BackColor = System.Drawing.SystemColors.Control;
             this.statusBar1.Location = new System.Drawing.Point(0, 352);
             this.statusBar1.Name = "statusBar1";
             this.statusBar1.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] {
@@ -706,7 +708,9 @@ namespace CALVABEX {
 			// C0.B2 is the state with no graph, so Play builds one. In other states Play resumes
 			// the existing graph and, while in a still, ends that still.
 			if(playState == C0.B2) {
-				PlayDvd();
+				// a failed start leaves the player as it was, ready for another try
+				if(!PlayDvd())
+					return;
 			} else {
 				if(mediaControl == null) {
 					return;

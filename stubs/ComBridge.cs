@@ -30,8 +30,8 @@ namespace A1
 
         static int Create(ref Guid clsid, out IntPtr unknown)
         {
-            unknown = IntPtr.Zero;
-            return REGDB_E_CLASSNOTREG;
+            unknown = clsid == a1b1.E52 ? Wrap<object>(new A3.DvdNavigator()) : IntPtr.Zero;
+            return unknown == IntPtr.Zero ? REGDB_E_CLASSNOTREG : 0;
         }
 
         /// <summary>A new wrapper around the object, handed out as the interface T.</summary>

@@ -36,9 +36,21 @@ namespace CALVABEX.Tests
             pump = control;
         }
 
+        public static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid())).FullName;
+
+        /// <summary>The player started with the VIDEO_TS.IFO path of a disc made by Disc.Make, once it plays a title.</summary>
+        public static Player WithDisc(bool firstPlay, bool subpictures, int missingSet, params int[] chapters)
+        {
+            string dir = NewDir();
+            var p = new Player(Disc.Make(dir, firstPlay, subpictures, missingSet, chapters), dir);
+            if (missingSet == 0)
+                WaitFor(() => p.Status(5) == "Title");
+            return p;
+        }
+
         public Player(string args = "", string dir = null)
         {
-            Dir = dir ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid())).FullName;
+            Dir = dir ?? NewDir();
             Environment.CurrentDirectory = Dir;
             Form = Ui(() => { var f = new MainForm(args); f.Show(); return f; });
             WaitFor(() => Get<bool>("activated"));
@@ -50,6 +62,10 @@ namespace CALVABEX.Tests
 
         public T Get<T>(string field) => Ui(() => (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form));
         public void Click(string button) => Ui(() => Get<Button>(button).PerformClick());
+        public object Call(string method, params object[] args) => Ui(() => typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args));
+        public string[] Log => Ui(() => Get<E0>("logForm").Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray());
+        /// <summary>The text of the status bar's panel at that place: title, chapter, elapsed, total, status, domain, resolution, aspect, frame rate, compression.</summary>
+        public string Status(int panel) => Ui(() => Get<StatusBar>("statusBar1").Panels[panel].Text);
         public string Ini => File.ReadAllText(Path.Combine(Dir, "IFOHelper.ini"));
 
         public static void WaitFor(Func<bool> done, int seconds = 10)

@@ -1220,9 +1220,12 @@ namespace CALVABEX {
 							// event, the count is read for that earlier title.
 							hr = dvdInfo.GetNumberOfChapters(currentTitle, ref pNumChapters);
 							// Maximum is set before Value; setting Value to 1 while Maximum is
-							// below 1 would throw.
+							// below 1 would throw. As for CHAPTER_START, the flag keeps
+							// ValueChanged from sending PlayChapter(1) back to the navigator.
 							this.ChapterSelector.Maximum=pNumChapters;
+							ignoreChapterChange=true;
 							this.ChapterSelector.Value = 1;
+							ignoreChapterChange=false;
 						}
 						// The register timer runs only outside the title domain. During title
 						// playback the registers are refreshed by the time-code events instead.

@@ -201,7 +201,6 @@ namespace A3
         public int AspectX;
         public int AspectY;
         public int FrameRate;
-        public int FrameHeight;
         public VideoCompression Compression;
         public int SourceResolutionX;
         public int SourceResolutionY;

@@ -248,7 +248,6 @@ namespace A3
                 this.video = new VideoAttributes {
                     Compression = (v >> 14 & 3) == 0 ? VideoCompression.Mpeg1 : VideoCompression.Mpeg2,
                     FrameRate = pal ? 25 : 30,
-                    FrameHeight = pal ? 576 : 480,
                     SourceResolutionX = new[] { 720, 704, 352, 352 }[resolution],
                     SourceResolutionY = (pal ? 576 : 480) / (resolution == 3 ? 2 : 1),
                     AspectX = (v >> 10 & 3) == 3 ? 16 : 4,

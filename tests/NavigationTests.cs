@@ -87,12 +87,11 @@ namespace CALVABEX.Tests
         {
             using (var p = Player.WithDisc(false, true, 0, 3, 2))
             {
-                string[] Labels() => Player.Ui(() => p.Get<E0>("logForm").Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Label>()).Select(l => l.Text).ToArray());
                 p.Click("btnnextChap");
-                Player.WaitFor(() => Labels().Contains("SPRM  Title 1  Chapter 2  Audio 0  SubPic 0  Angle 1  Button 0"));
-                Assert.Contains("GPRM  " + string.Join(" ", Enumerable.Repeat(0, 16)), Labels());
+                Player.WaitFor(() => p.Labels.Contains("SPRM  Title 1  Chapter 2  Audio 0  SubPic 0  Angle 1  Button 0"));
+                Assert.Contains("GPRM  " + string.Join(" ", Enumerable.Repeat(0, 16)), p.Labels);
                 p.Click("btnDiskMenu");
-                Player.WaitFor(() => Labels().Any(l => l.EndsWith("Button 1")));
+                Player.WaitFor(() => p.Labels.Any(l => l.EndsWith("Button 1")));
                 Assert.True(Player.Ui(() => p.Get<System.Windows.Forms.Timer>("timer1").Enabled));
             }
         }

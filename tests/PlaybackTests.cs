@@ -96,8 +96,7 @@ namespace CALVABEX.Tests
                 Assert.Contains("Navigated to Title Domain", p.Log);
                 Assert.Contains("Audio Stream now 0 (English)", p.Log);
                 Assert.Contains("SubPic Stream now -1 (not set)", p.Log);
-                var labels = Player.Ui(() => All(p.Get<E0>("logForm")).OfType<Label>().Select(l => l.Text).ToArray());
-                Assert.Contains("Prohibited 0x00000000: ", labels);
+                Assert.Contains("Prohibited 0x00000000: ", p.Labels);
             }
         }
 

@@ -1053,6 +1053,7 @@ namespace CALVABEX {
                     videoWindow.put_Visible(0);
 					videoWindow.put_MessageDrain(IntPtr.Zero);
 					videoWindow.put_Owner(IntPtr.Zero);
+                    Marshal.ReleaseComObject(videoWindow);
                     videoWindow = null;
                 }
                 frameStep = null;
@@ -1066,7 +1067,8 @@ namespace CALVABEX {
                 if (graphBuilder != null)
                     Marshal.ReleaseComObject(graphBuilder);// the filter graph
                 graphBuilder = null;
-                // dvdControl is only set to null and is not released here.
+                if (dvdControl != null)
+                    Marshal.ReleaseComObject(dvdControl);
                 dvdControl = null;
                 if (dvdInfo != null)
                     Marshal.ReleaseComObject(dvdInfo);
@@ -1104,6 +1106,7 @@ namespace CALVABEX {
 
 				TopMost=true;
 				this.Refresh();
+				TopMost=false;
 				
 			}
 
@@ -1435,7 +1438,7 @@ namespace CALVABEX {
 				}
 
 				// Register values are refreshed after each event, so the log window stays current
-				// even while the timer is off outside the title domain.
+				// even while the timer is off in the title domain.
 				timer1_Tick(null, null);
 
 				hr = mediaEvent.FreeEventParams(lEventCode, lParam1, lParam2);
@@ -1517,7 +1520,6 @@ namespace CALVABEX {
 			if(this.dvdControl == null ||  menuMode != D0.C3)
 				return;
 
-			Cursor.Current = Cursors.Hand;
 			A1.r1 pt = default(A1.r1);
 			pt.A43=e.X;
 			pt.B43=e.Y;
@@ -1597,14 +1599,15 @@ namespace CALVABEX {
 				return;
 
 			// The timer is paused while the registers are read, so a slow read cannot stack up
-			// further ticks.
+			// further ticks, and is then left as it was.
+			bool running = this.timer1.Enabled;
 			this.timer1.Enabled = false;
 			// The buffers have fixed sizes: 24 system registers and 16 general registers.
 			dvdInfo.GetAllSPRMs(sprmRegisters);	
 			dvdInfo.GetAllGPRMs(gprmRegisters);	
 			this.logForm.C4(sprmRegisters);
 			this.logForm.D4(gprmRegisters);
-			this.timer1.Enabled = true;
+			this.timer1.Enabled = running;
 		}
 
 		private void btnExit_Click(object sender, System.EventArgs e)

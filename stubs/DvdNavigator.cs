@@ -325,6 +325,9 @@ namespace A3
                 if (this.resetOnStop && this.started)
                 {
                     this.started = false;
+                    // a menu's buttons go with it
+                    if (this.buttons > 0)
+                        this.Post(K1.EC_DVD_BUTTON_CHANGE, 0, 0);
                     this.title = this.chapter = this.buttons = this.button = 0;
                     this.domain = O3.AM_DVD_STOP_DOMAIN;
                     this.Post(K1.EC_DVD_DOMAIN_CHANGE, (int)O3.AM_DVD_STOP_DOMAIN);

@@ -1,5 +1,6 @@
 namespace CALVABEX {
     using System;
+    using DirectShow;
 
     public partial class MainForm {
 
@@ -20,7 +21,7 @@ namespace CALVABEX {
                 this.statusBarPanel5.ToolTipText = "Chapter";
             }
             this.statusBarPanel2.Text = open ? string.Format("{0:00}:{1:00}:{2:00}:{3:00}",
-                this.totalTime.A5, this.totalTime.B5, this.totalTime.C5, this.totalTime.D5) : null;
+                this.totalTime.Hours, this.totalTime.Minutes, this.totalTime.Seconds, this.totalTime.Frames) : null;
             switch (this.playState) {
                 case C0.C2: this.statusBarPanel6.Text = "Playing"; break;
                 case C0.D2: this.statusBarPanel6.Text = "Paused"; break;
@@ -30,7 +31,7 @@ namespace CALVABEX {
             int domain = (int)this.currentDomain;
             this.statusBarPanel9.Text = open && domain > 0 && domain < domainNames.Length ? domainNames[domain] : null;
 
-            A3.VideoAttributes video = default(A3.VideoAttributes);
+            DvdVideoAttributes video = default(DvdVideoAttributes);
             if (!open || this.dvdInfo.GetCurrentVideoAttributes(ref video) < 0) {
                 this.statusBarPanel7.Text = this.statusBarPanel10.Text = this.statusBarPanel4.Text = this.statusBarPanel8.Text = null;
                 return;
@@ -38,8 +39,8 @@ namespace CALVABEX {
             this.statusBarPanel7.Text = string.Format("{0}x{1}", video.SourceResolutionX, video.SourceResolutionY);
             this.statusBarPanel10.Text = string.Format("{0}:{1}", video.AspectX, video.AspectY);
             this.statusBarPanel4.Text = string.Format("{0} fps", video.FrameRate);
-            this.statusBarPanel8.Text = video.Compression == A3.VideoCompression.Mpeg2 ? "MPEG-2"
-                : video.Compression == A3.VideoCompression.Mpeg1 ? "MPEG-1" : "Other";
+            this.statusBarPanel8.Text = video.Compression == DvdVideoCompression.Mpeg2 ? "MPEG-2"
+                : video.Compression == DvdVideoCompression.Mpeg1 ? "MPEG-1" : "Other";
         }
     }
 }

@@ -6,6 +6,7 @@ namespace CALVABEX {
     using System.IO;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
+    using DirectShow;
 
     /// <summary>
     /// Main window of the DVD player.
@@ -73,20 +74,20 @@ namespace CALVABEX {
         D0 menuMode; 
         bool fullScreen;
 	
-        A3.D3 dvdGraph=null;
-        A3.L3 dvdControl=null;
-        A3.f3 dvdInfo=null;
-		A1.G1 videoWindow=null;		// video window
-    	A1.c1 graphBuilder=null;		// the filter graph
-        A1.C1 mediaControl=null;
-        A1.E1 mediaEvent=null;
-		A1.f1 frameStep=null;		// frame step interface
+        IDvdGraphBuilder dvdGraph=null;
+        IDvdControl2 dvdControl=null;
+        IDvdInfo2 dvdInfo=null;
+		IVideoWindow videoWindow=null;		// video window
+    	IGraphBuilder graphBuilder=null;		// the filter graph
+        IMediaControl mediaControl=null;
+        IMediaEventEx mediaEvent=null;
+		IVideoFrameStep frameStep=null;		// frame step interface
 
-		A3.F3 currentTime;	// DVD TimeCode struct
-		A3.F3 totalTime;	// last Total Title Duration as DVD TimeCode struct
+		DvdHMSFTimeCode currentTime;	// DVD TimeCode struct
+		DvdHMSFTimeCode totalTime;	// last Total Title Duration as DVD TimeCode struct
 		int currentTitle;		// current title
 		int currentChapter;		// current chapter
-		A3.O3 currentDomain;		// current domain
+		DvdDomain currentDomain;		// current domain
 		int currentSubpic;	//current sub-pic id
 		int currentAudio;	// current audio stream
 		int currentAngle = 0;		// current angle
@@ -613,7 +614,7 @@ namespace CALVABEX {
         
 
         bool helperReady=false;
-		A3.g3 cmdContext = new A3.g3();		// context of the last issued command
+		DvdCmdHolder cmdContext = new DvdCmdHolder();		// context of the last issued command
 		E0 logForm = new E0();	// dvd log form
 
 		public static short[] gprmRegisters = new short[16];
@@ -632,7 +633,7 @@ namespace CALVABEX {
             this.activated = true;
             this.Text = string.Format("Jordan's DVD Payer.NET v{0}", Application.ProductVersion.ToString());
             // check for directX 8++
-            if (!A1.q1.A42()) {
+            if (!DirectX.IsInstalled()) {
                 MessageBox.Show(this, "DirectX 8.1 or later NOT installed!", "DVDPlayerNET Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 this.Close();
                 return;
@@ -797,12 +798,12 @@ namespace CALVABEX {
             if (playState != C0.C2 || dvdControl == null)
                     return;
             logForm.G4("'Next Chapter' clicked");
-            int hr = dvdControl.PlayNextChapter(A3.E3.DVD_CMD_FLAG_SendEvents, cmdContext);
+            int hr = dvdControl.PlayNextChapter(DvdCmdFlags.DVD_CMD_FLAG_SendEvents, cmdContext);
             if(hr<0) 
                 return;
             // A command object returned in cmdContext means a completion event is still due, and
             // OnCmdComplete will clear the flag.
-            if(cmdContext.A32 != null)
+            if(cmdContext.Cmd != null)
                 pendingCmd = true;
             UpdateButtons();
 		}
@@ -812,11 +813,11 @@ namespace CALVABEX {
             if (playState != C0.C2 || dvdControl == null)
                 return;
             logForm.G4("'Previous Chapter' clicked");
-            int hr = dvdControl.PlayPrevChapter(A3.E3.DVD_CMD_FLAG_SendEvents, cmdContext);
+            int hr = dvdControl.PlayPrevChapter(DvdCmdFlags.DVD_CMD_FLAG_SendEvents, cmdContext);
             if(hr<0) 
                 return;
 				
-            if(cmdContext.A32 != null)
+            if(cmdContext.Cmd != null)
                 pendingCmd = true;
             UpdateButtons();
 		}
@@ -830,14 +831,14 @@ namespace CALVABEX {
 			if(playState != C0.C2 || dvdControl == null)
 				return;
 			logForm.G4("'Root Menu' clicked");
-            dvdControl.ShowMenu(A3.G3.DVD_MENU_Root, A3.E3.DVD_CMD_FLAG_Flush | A3.E3.DVD_CMD_FLAG_Block, null);
+            dvdControl.ShowMenu(DvdMenuId.DVD_MENU_Root, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, null);
 		}
 		private void btnDiskMenu_Click(object sender, System.EventArgs e)
         {
 			if(playState != C0.C2 || this.dvdControl == null)
 				return;
 			logForm.G4("'Disc Menu' clicked");
-            dvdControl.ShowMenu(A3.G3.DVD_MENU_Title, A3.E3.DVD_CMD_FLAG_Flush | A3.E3.DVD_CMD_FLAG_Block, null);
+            dvdControl.ShowMenu(DvdMenuId.DVD_MENU_Title, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, null);
 		}
 		#endregion
 
@@ -861,9 +862,9 @@ namespace CALVABEX {
 				}
 
 				// ask for time code events
-				int hr = dvdControl.SetOption(A3.I3.AM_DVD_HMSF_TimeCodeEvents, true );
+				int hr = dvdControl.SetOption(DvdOptionFlag.AM_DVD_HMSF_TimeCodeEvents, true );
 				if (hr >= 0)
-					hr = dvdControl.SetOption(A3.I3.AM_DVD_ResetOnStop,true ); // reset the navigator on stop
+					hr = dvdControl.SetOption(DvdOptionFlag.AM_DVD_ResetOnStop,true ); // reset the navigator on stop
 
 				if (hr >= 0)
 					hr = mediaEvent.SetNotifyWindow( this.Handle, WM_FG_DVDEVENT, IntPtr.Zero );
@@ -883,7 +884,7 @@ namespace CALVABEX {
 					hr=videoWindow.put_MessageDrain(this.Handle);
 
 				if (hr >= 0)	// set forward playback
-                    hr = dvdControl.PlayForwards(1.0, A3.E3.DVD_CMD_FLAG_None, null );
+                    hr = dvdControl.PlayForwards(1.0, DvdCmdFlags.DVD_CMD_FLAG_None, null );
 
                 if (hr < 0)
 					Marshal.ThrowExceptionForHR(hr);
@@ -921,44 +922,44 @@ namespace CALVABEX {
 		{
 			Type comType = null;
 			object o = null;
-			A3.C3 renderStatus = default(A3.C3);
+			AMDvdRenderStatus renderStatus = default(AMDvdRenderStatus);
 		
             try
             {
                 // Create the DVD graph builder
-                comType = Type.GetTypeFromCLSID(A1.a1b1.E52);
+                comType = Type.GetTypeFromCLSID(Clsid.DvdGraphBuilder);
                 if (comType == null) {
                     throw new NotSupportedException("DirectX (8.1 or higher) not installed?");
                 }
                 o = Activator.CreateInstance(comType);
-				dvdGraph=(A3.D3)o;
+				dvdGraph=(IDvdGraphBuilder)o;
 				o = null;
 
 				// Find and render the DVD Video drive
-				int hr =  this.dvdGraph.RenderDvdVideoVolume(this.dvdPath, default(A3.A3), ref renderStatus );
+				int hr =  this.dvdGraph.RenderDvdVideoVolume(this.dvdPath, default(AMDvdGraphFlags), ref renderStatus );
 				if (hr < 0)
 				{
 					Marshal.ThrowExceptionForHR(hr);
 				}
 
 				// DVD info interface
-				System.Guid guid = typeof(A3.f3).GUID;
+				System.Guid guid = typeof(IDvdInfo2).GUID;
 				hr = dvdGraph.GetDvdInterface(ref guid, ref o);
 				if (hr < 0)
 				{
 					Marshal.ThrowExceptionForHR(hr);
 				}
-				dvdInfo = (A3.f3)o;
+				dvdInfo = (IDvdInfo2)o;
 				o = null;
 
 				// DVD control interface
-				guid = typeof(A3.L3).GUID;
+				guid = typeof(IDvdControl2).GUID;
 				hr = dvdGraph.GetDvdInterface(ref guid, ref o);
 				if (hr < 0)
 				{
 					Marshal.ThrowExceptionForHR(hr);
 				}
-				dvdControl=(A3.L3)o;
+				dvdControl=(IDvdControl2)o;
 				o=null;
 
 				hr = dvdGraph.GetFiltergraph(ref graphBuilder);
@@ -968,17 +969,17 @@ namespace CALVABEX {
 				}
 				// The media control and the media event are casts of the same filter graph object;
 				// they are not separate COM references.
-				mediaControl = (A1.C1)graphBuilder;
-				mediaEvent = (A1.E1)graphBuilder;
+				mediaControl = (IMediaControl)graphBuilder;
+				mediaEvent = (IMediaEventEx)graphBuilder;
 
 				// video window interface
-				guid = typeof(A1.G1).GUID;
+				guid = typeof(IVideoWindow).GUID;
 				hr = dvdGraph.GetDvdInterface(ref guid, ref o);
 				if (hr < 0)
 				{
 					Marshal.ThrowExceptionForHR(hr);
 				}
-				this.videoWindow = (A1.G1) o;
+				this.videoWindow = (IVideoWindow) o;
 				o = null;
 
 				// frame stepping is optional
@@ -1005,7 +1006,7 @@ namespace CALVABEX {
 		{
 			// Frame stepping is kept only when the graph supports it and CanStep(0) returns
 			// exactly S_OK. Otherwise frameStep stays null and FrameStep_Click does nothing.
-			frameStep = this.graphBuilder as A1.f1;
+			frameStep = this.graphBuilder as IVideoFrameStep;
 
 			if(frameStep == null)
 				return false;
@@ -1031,7 +1032,7 @@ namespace CALVABEX {
                 {
 					// Resetting on stop makes the navigator start again from the beginning the
 					// next time the graph is built.
-					dvdControl.SetOption(A3.I3.AM_DVD_ResetOnStop, true );
+					dvdControl.SetOption(DvdOptionFlag.AM_DVD_ResetOnStop, true );
                 }
 
                 if (mediaControl != null)
@@ -1059,9 +1060,9 @@ namespace CALVABEX {
                 frameStep = null;
 
 
-                if (cmdContext.A32!=null)				// context after executing a menu command
-					Marshal.ReleaseComObject(cmdContext.A32);
-				cmdContext.A32=null;
+                if (cmdContext.Cmd!=null)				// context after executing a menu command
+					Marshal.ReleaseComObject(cmdContext.Cmd);
+				cmdContext.Cmd=null;
 				pendingCmd=false;
 
                 if (graphBuilder != null)
@@ -1130,7 +1131,7 @@ namespace CALVABEX {
 		void OnDvdEvent()
 		{
 			int hr = 0;
-			A1.K1 lEventCode = default(A1.K1);
+			EventCode lEventCode = default(EventCode);
 			int lParam1 = 0, lParam2 = 0;
 			
 			do {
@@ -1141,34 +1142,34 @@ namespace CALVABEX {
 				hr = mediaEvent.GetEvent(ref lEventCode, ref lParam1, ref lParam2, 0);
 				if(hr <0)
 					return;
-				A1.K1 ev=lEventCode;
+				EventCode ev=lEventCode;
 
 				switch(ev) {
 
-					case A1.K1.EC_DVD_CURRENT_HMSF_TIME:		// current playback time
+					case EventCode.EC_DVD_CURRENT_HMSF_TIME:		// current playback time
 						#region EC_DVD_CURRENT_HMSF_TIME
 						{
 						// lParam1 packs hours, minutes, seconds and frames into one byte each, in
 						// little-endian order, because HMSF time-code events were requested in
 						// PlayDvd. For example 0x1E0A0201 gives 01:02:10:30.
 						byte[] v = BitConverter.GetBytes( lParam1 );
-						currentTime.A5 = v[0];
-						currentTime.B5 = v[1];
-						currentTime.C5 = v[2];
-						currentTime.D5 = v[3];
-						if (currentDomain == A3.O3.AM_DVD_TITLE_DOMAIN)
+						currentTime.Hours = v[0];
+						currentTime.Minutes = v[1];
+						currentTime.Seconds = v[2];
+						currentTime.Frames = v[3];
+						if (currentDomain == DvdDomain.AM_DVD_TITLE_DOMAIN)
 						{
 							// There are four bytes, 
 							// one each for hours, minutes, seconds and frames. 
 							statusBarPanel3.Text = string.Format("{0:00}:{1:00}:{2:00}:{3:00}",
-								currentTime.A5, currentTime.B5,currentTime.C5,currentTime.D5 );
+								currentTime.Hours, currentTime.Minutes,currentTime.Seconds,currentTime.Frames );
 						}
 						else
 						{statusBarPanel3.Text = null;}
 						}
 						#endregion
 						break;
-					case A1.K1.EC_DVD_CHAPTER_START:		// Current chapter change.
+					case EventCode.EC_DVD_CHAPTER_START:		// Current chapter change.
 						#region  case EC_DVD_CHAPTER_START
 						currentChapter = lParam1;
 						a1();
@@ -1182,7 +1183,7 @@ namespace CALVABEX {
 						logForm.G4("Navigated to Chapter " + currentChapter.ToString());
 						#endregion
 						break;
-					case A1.K1.EC_DVD_TITLE_CHANGE:			// Current title change.
+					case EventCode.EC_DVD_TITLE_CHANGE:			// Current title change.
 						{
 						currentTitle = lParam1;
 						int timeCodeFlags = 0;
@@ -1191,32 +1192,32 @@ namespace CALVABEX {
 						logForm.G4("Navigated to Title " + currentTitle.ToString());
 						}
 						break;
-					case A1.K1.EC_DVD_DOMAIN_CHANGE:			// change in the DVD domain. 
+					case EventCode.EC_DVD_DOMAIN_CHANGE:			// change in the DVD domain. 
 						#region  case EC_DVD_DOMAIN_CHANGE
 						{
 						string domain= "";
-						currentDomain = (A3.O3)lParam1;
+						currentDomain = (DvdDomain)lParam1;
 						switch(lParam1) {
 
-							case (int)A3.O3.AM_DVD_FIRST_PLAY_DOMAIN:	
+							case (int)DvdDomain.AM_DVD_FIRST_PLAY_DOMAIN:	
 								domain="First Play";
 								break;
-							case (int)A3.O3.AM_DVD_VMGM_DOMAIN:
+							case (int)DvdDomain.AM_DVD_VMGM_DOMAIN:
 								domain="VMG-Menu";
 								break;
-							case (int)A3.O3.AM_DVD_VTSM_DOMAIN:			
+							case (int)DvdDomain.AM_DVD_VTSM_DOMAIN:			
 								domain="VTS-Menu";
 								break;
-							case (int)A3.O3.AM_DVD_TITLE_DOMAIN:	
+							case (int)DvdDomain.AM_DVD_TITLE_DOMAIN:	
 								domain="Title";
 								break;
-							case (int)A3.O3.AM_DVD_STOP_DOMAIN:
+							case (int)DvdDomain.AM_DVD_STOP_DOMAIN:
 								domain="Stop";
 								break;
 
 						}
 						logForm.G4("Navigated to " +domain + " Domain" );
-						if(currentDomain == A3.O3.AM_DVD_TITLE_DOMAIN ) {
+						if(currentDomain == DvdDomain.AM_DVD_TITLE_DOMAIN ) {
 							int pNumChapters = 0;
 							// The chapter count is read for currentTitle, which comes from the
 							// last EC_DVD_TITLE_CHANGE. If the domain changes before any title
@@ -1232,22 +1233,22 @@ namespace CALVABEX {
 						}
 						// The register timer runs only outside the title domain. During title
 						// playback the registers are refreshed by the time-code events instead.
-						this.timer1.Enabled = currentDomain != A3.O3.AM_DVD_TITLE_DOMAIN;
+						this.timer1.Enabled = currentDomain != DvdDomain.AM_DVD_TITLE_DOMAIN;
 
                         a1();
 						//display numeric updown control
-						this.ChapterSelector.Visible = currentDomain == A3.O3.AM_DVD_TITLE_DOMAIN;
+						this.ChapterSelector.Visible = currentDomain == DvdDomain.AM_DVD_TITLE_DOMAIN;
 						}
 						#endregion
 						break;
-					case A1.K1.EC_DVD_CMD_START:			// p1=cmdID
+					case EventCode.EC_DVD_CMD_START:			// p1=cmdID
 						if(pendingCmd)
 							System.Diagnostics.Trace.WriteLine(" DvdCmdStart with pending");
 						break;
-					case A1.K1.EC_DVD_CMD_END:				// p1=cmdID, p2=result
+					case EventCode.EC_DVD_CMD_END:				// p1=cmdID, p2=result
 						OnCmdComplete(lParam1, lParam2);
 						break;
-					case A1.K1.EC_DVD_STILL_ON:		// p2: duration in seconds
+					case EventCode.EC_DVD_STILL_ON:		// p2: duration in seconds
 						#region EC_DVD_STILL_ON
 						{
 						string txt="";
@@ -1269,12 +1270,12 @@ namespace CALVABEX {
 						}
 						#endregion
 						break;
-					case A1.K1.EC_DVD_STILL_OFF:
+					case EventCode.EC_DVD_STILL_OFF:
 						if(menuMode == D0.D3)
 							menuMode = D0.B3;
 						logForm.G4("Navigated from Still");
 						break;
-					case A1.K1.EC_DVD_BUTTON_CHANGE:
+					case EventCode.EC_DVD_BUTTON_CHANGE:
 						#region EC_DVD_BUTTON_CHANGE
 						{
 						// p1	= Total number of buttons within the menu; It is zero if there are no menu buttons.
@@ -1304,13 +1305,13 @@ namespace CALVABEX {
 						}
                         #endregion
                         break;
-                    case A1.K1.EC_DVD_NO_FP_PGC:
+                    case EventCode.EC_DVD_NO_FP_PGC:
                         // Reached when the disc has no first-play program chain, so playback is
                         // started at title 1 directly.
                         if(dvdControl != null)
-                            hr = dvdControl.PlayTitle(1, A3.E3.DVD_CMD_FLAG_None, null );	//first title for now
+                            hr = dvdControl.PlayTitle(1, DvdCmdFlags.DVD_CMD_FLAG_None, null );	//first title for now
                         break;
-					case A1.K1.EC_DVD_SUBPICTURE_STREAM_CHANGE:	// p1=New SP stream
+					case EventCode.EC_DVD_SUBPICTURE_STREAM_CHANGE:	// p1=New SP stream
 						this.currentSubpic = lParam1;
 						{
 						string txt="";
@@ -1326,7 +1327,7 @@ namespace CALVABEX {
 						this.logForm.G4("SubPic Stream now "+lParam1 + " (" + txt +")");
 						}
 						break;
-					case A1.K1.EC_DVD_AUDIO_STREAM_CHANGE:		// p1=new stream
+					case EventCode.EC_DVD_AUDIO_STREAM_CHANGE:		// p1=new stream
 						this.currentAudio = lParam1;
 						{
 						string txt="";
@@ -1341,19 +1342,19 @@ namespace CALVABEX {
 						this.logForm.G4("Audio Stream now "+lParam1 + " (" + txt +")");
 						}
 						break;
-					case A1.K1.EC_DVD_ANGLE_CHANGE:		// p1=number of angles * p2=current angle
+					case EventCode.EC_DVD_ANGLE_CHANGE:		// p1=number of angles * p2=current angle
 						this.angleCount = lParam1;
 						this.currentAngle = lParam2;
 						this.logForm.G4("Angle Stream now "+lParam2);
 						break;
-					case A1.K1.EC_DVD_PLAYBACK_STOPPED:				// p1=reason
+					case EventCode.EC_DVD_PLAYBACK_STOPPED:				// p1=reason
 						a1();
 						timer1.Enabled = false;
 						btnRegisters.Enabled = false;
 						btnfolder.Enabled = true;
 						logForm.G4("Navigation Stopped" + lParam1);
 						break;
-					case A1.K1.EC_DVD_VALID_UOPS_CHANGE:	// p1=prohibited user operations
+					case EventCode.EC_DVD_VALID_UOPS_CHANGE:	// p1=prohibited user operations
 						// lParam1 is a bit mask of prohibited operations. A clear bit enables the
 						// matching control; for example, a mask of 0x88 disables Stop (0x08) and
 						// Next Chapter (0x80).
@@ -1367,10 +1368,10 @@ namespace CALVABEX {
 						btnRootMenu.Enabled	= (prohibitedUops & UOP_FLAG_ShowMenu_Root) == 0;
 						logForm.B4(prohibitedUops);
 						break;
-					case A1.K1.EC_DVD_BUTTON_AUTO_ACTIVATED: // Button activated due to button default time out. p1: button number being activated
+					case EventCode.EC_DVD_BUTTON_AUTO_ACTIVATED: // Button activated due to button default time out. p1: button number being activated
 						this.logForm.G4("Menu Button "+lParam1+" auto-activated");
 						break;
-					case A1.K1.EC_DVD_ERROR:		// fail
+					case EventCode.EC_DVD_ERROR:		// fail
 					{
 						string lString="";
 						switch(lParam1) {
@@ -1390,7 +1391,7 @@ namespace CALVABEX {
 						btnstop_Click(null,null);
 						break;
 				    }
-					case A1.K1.EC_DVD_WARNING:	// warning
+					case EventCode.EC_DVD_WARNING:	// warning
 					{
 						string lString="";
 						bool fatal=false;
@@ -1409,31 +1410,31 @@ namespace CALVABEX {
 						break;
 					}
 
-                    case A1.K1.EC_COMPLETE:
+                    case EventCode.EC_COMPLETE:
 						this.logForm.G4("Completed");
 						break;
-					case A1.K1.EC_ACTIVATE:
+					case EventCode.EC_ACTIVATE:
 						if(lParam1!=0)
 							logForm.G4("DVD Navigation activated");
 						else
 							logForm.G4("DVD Navigation inactive");
 						break;
 
-                    case A1.K1.EC_DVD_CURRENT_TIME:
+                    case EventCode.EC_DVD_CURRENT_TIME:
                         break;
-                    case A1.K1.EC_DVD_CHAPTER_AUTOSTOP:
+                    case EventCode.EC_DVD_CHAPTER_AUTOSTOP:
                         break;
-                    case A1.K1.EC_DVD_PLAYBACK_RATE_CHANGE:
+                    case EventCode.EC_DVD_PLAYBACK_RATE_CHANGE:
                         break;
-                    case A1.K1.EC_DVD_PARENTAL_LEVEL_CHANGE:
+                    case EventCode.EC_DVD_PARENTAL_LEVEL_CHANGE:
                         break;
-                    case A1.K1.EC_DVD_ANGLES_AVAILABLE:
+                    case EventCode.EC_DVD_ANGLES_AVAILABLE:
                         break;
-                    case A1.K1.EC_DVD_PLAYPERIOD_AUTOSTOP:
+                    case EventCode.EC_DVD_PLAYPERIOD_AUTOSTOP:
                         break;
-                    case A1.K1.EC_DVD_DISC_EJECTED:
+                    case EventCode.EC_DVD_DISC_EJECTED:
                         break;
-                    case A1.K1.EC_DVD_DISC_INSERTED:
+                    case EventCode.EC_DVD_DISC_INSERTED:
                         break;
 				}
 
@@ -1454,7 +1455,7 @@ namespace CALVABEX {
 		{
 			if(!pendingCmd || dvdInfo == null)
 				return;
-			A3.M3 lRes = null;
+			IDvdCmd lRes = null;
 			int hr = dvdInfo.GetCmdFromEvent(cmdId, ref lRes);
 			if(hr!=0 || lRes == null) 
 			{
@@ -1462,7 +1463,7 @@ namespace CALVABEX {
                 return;
 			}
 			// The command object is compared by reference with the one held in cmdContext.
-			if(lRes != cmdContext.A32)
+			if(lRes != cmdContext.Cmd)
 			{
 				System.Diagnostics.Trace.WriteLine("DVD OnCmdComplete UNKNOWN CMD!!!");
 				Marshal.ReleaseComObject(lRes);
@@ -1475,8 +1476,8 @@ namespace CALVABEX {
 
 			// The context is released and cleared so the next PlayNext or PlayPrev call can fill
 			// it again.
-			Marshal.ReleaseComObject(cmdContext.A32);
-			cmdContext.A32=null;
+			Marshal.ReleaseComObject(cmdContext.Cmd);
+			cmdContext.Cmd=null;
 			
 			pendingCmd=false;
 			this.UpdateButtons();
@@ -1520,9 +1521,9 @@ namespace CALVABEX {
 			if(this.dvdControl == null ||  menuMode != D0.C3)
 				return;
 
-			A1.r1 pt = default(A1.r1);
-			pt.A43=e.X;
-			pt.B43=e.Y;
+			DsPoint pt = default(DsPoint);
+			pt.X=e.X;
+			pt.Y=e.Y;
 			int buttonAtPos = 0;
             dvdInfo.GetButtonAtPosition(pt, ref buttonAtPos);
 			if (	(buttonAtPos> 0) && dvdControl.SelectAtPosition(pt)==0)
@@ -1535,9 +1536,9 @@ namespace CALVABEX {
                 return;
             logForm.G4("Current Button activated");
 
-            A1.r1 pt = default(A1.r1);
-            pt.A43 = e.X;
-            pt.B43 = e.Y;
+            DsPoint pt = default(DsPoint);
+            pt.X = e.X;
+            pt.Y = e.Y;
             dvdControl.ActivateAtPosition(pt);
         }
 
@@ -1574,7 +1575,7 @@ namespace CALVABEX {
 				int tmp1=(int)ChapterSelector.Value;
 				// Chapter numbers are 1-based and limited by Maximum, which is set from the
 				// title's chapter count.
-				dvdControl.PlayChapter(tmp1, A3.E3.DVD_CMD_FLAG_Flush | A3.E3.DVD_CMD_FLAG_Block, cmdContext);
+				dvdControl.PlayChapter(tmp1, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, cmdContext);
 				this.btnplay.Select();
 			}
 		}

@@ -4,7 +4,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace A1
+namespace DirectShow
 {
     internal static class ComBridge
     {
@@ -30,7 +30,7 @@ namespace A1
 
         static int Create(ref Guid clsid, out IntPtr unknown)
         {
-            unknown = clsid == a1b1.E52 ? Wrap<object>(new A3.DvdNavigator()) : IntPtr.Zero;
+            unknown = clsid == Clsid.DvdGraphBuilder ? Wrap<object>(new DvdNavigator()) : IntPtr.Zero;
             return unknown == IntPtr.Zero ? REGDB_E_CLASSNOTREG : 0;
         }
 

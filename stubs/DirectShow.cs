@@ -1,13 +1,13 @@
-// Stand-in declarations of the DirectShow core (A1) and DVD (A3) COM interfaces, enums and
-// structs that the player calls, with the Windows SDK's values. The DVD stand-in in this folder
-// is their only implementation; the player reaches it through COM activation (ComBridge).
+// Stand-in declarations of the DirectShow core and DVD COM interfaces, enums and structs that
+// the player calls, with the Windows SDK's values. The DVD stand-in in this folder is their only
+// implementation; the player reaches it through COM activation (ComBridge).
 using System;
 using System.Runtime.InteropServices;
 
-namespace A1
+namespace DirectShow
 {
     /// <summary>Media event codes (evcode.h, dvdevcod.h).</summary>
-    public enum K1
+    public enum EventCode
     {
         EC_COMPLETE = 0x01,
         EC_ACTIVATE = 0x13,
@@ -41,15 +41,15 @@ namespace A1
 
     /// <summary>POINT</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct r1
+    public struct DsPoint
     {
-        public int A43;
-        public int B43;
+        public int X;
+        public int Y;
     }
 
     /// <summary>IVideoWindow</summary>
     [ComImport, Guid("56a868b4-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface G1
+    public interface IVideoWindow
     {
         [PreserveSig] int put_Owner(IntPtr owner);
         [PreserveSig] int put_WindowStyle(int style);
@@ -62,13 +62,13 @@ namespace A1
 
     /// <summary>IGraphBuilder</summary>
     [ComImport, Guid("56a868a9-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface c1
+    public interface IGraphBuilder
     {
     }
 
     /// <summary>IMediaControl</summary>
     [ComImport, Guid("56a868b1-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface C1
+    public interface IMediaControl
     {
         [PreserveSig] int Run();
         [PreserveSig] int Pause();
@@ -77,38 +77,38 @@ namespace A1
 
     /// <summary>IMediaEventEx</summary>
     [ComImport, Guid("56a868c0-0ad4-11ce-b03a-0020af0ba770"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface E1
+    public interface IMediaEventEx
     {
-        [PreserveSig] int GetEvent(ref K1 eventCode, ref int param1, ref int param2, int msTimeout);
-        [PreserveSig] int FreeEventParams(K1 eventCode, int param1, int param2);
+        [PreserveSig] int GetEvent(ref EventCode eventCode, ref int param1, ref int param2, int msTimeout);
+        [PreserveSig] int FreeEventParams(EventCode eventCode, int param1, int param2);
         [PreserveSig] int SetNotifyWindow(IntPtr hwnd, int msg, IntPtr instanceData);
     }
 
     /// <summary>IVideoFrameStep</summary>
     [ComImport, Guid("e46a9787-2b71-444d-a4b5-1fab7b708d6a"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface f1
+    public interface IVideoFrameStep
     {
         [PreserveSig] int Step(int frames, [MarshalAs(UnmanagedType.IUnknown)] object stepObject);
         [PreserveSig] int CanStep(int multiple, [MarshalAs(UnmanagedType.IUnknown)] object stepObject);
     }
 
     /// <summary>Class ids.</summary>
-    public static class a1b1
+    public static class Clsid
     {
         /// <summary>CLSID_DvdGraphBuilder</summary>
-        public static readonly Guid E52 = new Guid("fcc152b7-f372-11d0-8e00-00c04fd7c08b");
+        public static readonly Guid DvdGraphBuilder = new Guid("fcc152b7-f372-11d0-8e00-00c04fd7c08b");
 
-        static a1b1()
+        static Clsid()
         {
             ComBridge.Register();
         }
     }
 
     /// <summary>DirectX checks.</summary>
-    public static class q1
+    public static class DirectX
     {
         /// <summary>True when DirectShow can be activated, here when the COM bridge is present.</summary>
-        public static bool A42()
+        public static bool IsInstalled()
         {
             try
             {
@@ -127,10 +127,10 @@ namespace A1
     }
 }
 
-namespace A3
+namespace DirectShow
 {
     /// <summary>DVD_DOMAIN</summary>
-    public enum O3
+    public enum DvdDomain
     {
         AM_DVD_FIRST_PLAY_DOMAIN = 1,
         AM_DVD_VMGM_DOMAIN = 2,
@@ -141,13 +141,13 @@ namespace A3
 
     /// <summary>AM_DVD_GRAPH_FLAGS</summary>
     [Flags]
-    public enum A3
+    public enum AMDvdGraphFlags
     {
     }
 
     /// <summary>DVD_CMD_FLAGS</summary>
     [Flags]
-    public enum E3
+    public enum DvdCmdFlags
     {
         DVD_CMD_FLAG_None = 0,
         DVD_CMD_FLAG_Flush = 1,
@@ -156,21 +156,21 @@ namespace A3
     }
 
     /// <summary>DVD_MENU_ID</summary>
-    public enum G3
+    public enum DvdMenuId
     {
         DVD_MENU_Title = 2,
         DVD_MENU_Root = 3,
     }
 
     /// <summary>DVD_OPTION_FLAG</summary>
-    public enum I3
+    public enum DvdOptionFlag
     {
         AM_DVD_ResetOnStop = 1,
         AM_DVD_HMSF_TimeCodeEvents = 3,
     }
 
     /// <summary>DVD_VIDEO_COMPRESSION</summary>
-    public enum VideoCompression
+    public enum DvdVideoCompression
     {
         Other = 0,
         Mpeg1 = 1,
@@ -179,83 +179,83 @@ namespace A3
 
     /// <summary>DVD_HMSF_TIMECODE</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct F3
+    public struct DvdHMSFTimeCode
     {
-        public byte A5;
-        public byte B5;
-        public byte C5;
-        public byte D5;
+        public byte Hours;
+        public byte Minutes;
+        public byte Seconds;
+        public byte Frames;
     }
 
     /// <summary>AM_DVD_RENDERSTATUS</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct C3
+    public struct AMDvdRenderStatus
     {
         public int hrVPEStatus;
     }
 
     /// <summary>DVD_VideoAttributes (the fields the player shows)</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public struct VideoAttributes
+    public struct DvdVideoAttributes
     {
         public int AspectX;
         public int AspectY;
         public int FrameRate;
-        public VideoCompression Compression;
+        public DvdVideoCompression Compression;
         public int SourceResolutionX;
         public int SourceResolutionY;
     }
 
     /// <summary>IDvdCmd</summary>
     [ComImport, Guid("5a4a97e4-94ee-4a55-9751-74b5643aa27d"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface M3
+    public interface IDvdCmd
     {
     }
 
     /// <summary>Holder of the command object a DVD command gives back.</summary>
     [StructLayout(LayoutKind.Sequential)]
-    public class g3
+    public class DvdCmdHolder
     {
-        public M3 A32;
+        public IDvdCmd Cmd;
     }
 
     /// <summary>IDvdGraphBuilder</summary>
     [ComImport, Guid("fcc152b6-f372-11d0-8e00-00c04fd7c08b"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface D3
+    public interface IDvdGraphBuilder
     {
-        [PreserveSig] int GetFiltergraph([In, Out] ref A1.c1 graph);
+        [PreserveSig] int GetFiltergraph([In, Out] ref IGraphBuilder graph);
         [PreserveSig] int GetDvdInterface(ref Guid riid, [In, Out, MarshalAs(UnmanagedType.IUnknown)] ref object dvdInterface);
-        [PreserveSig] int RenderDvdVideoVolume([MarshalAs(UnmanagedType.LPWStr)] string path, A3 flags, ref C3 status);
+        [PreserveSig] int RenderDvdVideoVolume([MarshalAs(UnmanagedType.LPWStr)] string path, AMDvdGraphFlags flags, ref AMDvdRenderStatus status);
     }
 
     /// <summary>IDvdControl2</summary>
     [ComImport, Guid("33bc7430-eec0-11d2-8201-00a0c9d74842"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface L3
+    public interface IDvdControl2
     {
-        [PreserveSig] int PlayTitle(int title, E3 flags, g3 cmd);
-        [PreserveSig] int PlayChapter(int chapter, E3 flags, g3 cmd);
-        [PreserveSig] int PlayNextChapter(E3 flags, g3 cmd);
-        [PreserveSig] int PlayPrevChapter(E3 flags, g3 cmd);
-        [PreserveSig] int PlayForwards(double speed, E3 flags, g3 cmd);
-        [PreserveSig] int ShowMenu(G3 menu, E3 flags, g3 cmd);
+        [PreserveSig] int PlayTitle(int title, DvdCmdFlags flags, DvdCmdHolder cmd);
+        [PreserveSig] int PlayChapter(int chapter, DvdCmdFlags flags, DvdCmdHolder cmd);
+        [PreserveSig] int PlayNextChapter(DvdCmdFlags flags, DvdCmdHolder cmd);
+        [PreserveSig] int PlayPrevChapter(DvdCmdFlags flags, DvdCmdHolder cmd);
+        [PreserveSig] int PlayForwards(double speed, DvdCmdFlags flags, DvdCmdHolder cmd);
+        [PreserveSig] int ShowMenu(DvdMenuId menu, DvdCmdFlags flags, DvdCmdHolder cmd);
         [PreserveSig] int StillOff();
-        [PreserveSig] int SelectAtPosition(A1.r1 point);
-        [PreserveSig] int ActivateAtPosition(A1.r1 point);
-        [PreserveSig] int SetOption(I3 option, [MarshalAs(UnmanagedType.Bool)] bool value);
+        [PreserveSig] int SelectAtPosition(DsPoint point);
+        [PreserveSig] int ActivateAtPosition(DsPoint point);
+        [PreserveSig] int SetOption(DvdOptionFlag option, [MarshalAs(UnmanagedType.Bool)] bool value);
     }
 
     /// <summary>IDvdInfo2</summary>
     [ComImport, Guid("34151510-eec0-11d2-8201-00a0c9d74842"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    public interface f3
+    public interface IDvdInfo2
     {
         [PreserveSig] int GetAllSPRMs([Out, MarshalAs(UnmanagedType.LPArray, SizeConst = 24)] short[] registers);
         [PreserveSig] int GetAllGPRMs([Out, MarshalAs(UnmanagedType.LPArray, SizeConst = 16)] short[] registers);
         [PreserveSig] int GetAudioLanguage(int stream, ref int language);
         [PreserveSig] int GetSubpictureLanguage(int stream, ref int language);
-        [PreserveSig] int GetTotalTitleTime(ref F3 totalTime, ref int timeCodeFlags);
+        [PreserveSig] int GetTotalTitleTime(ref DvdHMSFTimeCode totalTime, ref int timeCodeFlags);
         [PreserveSig] int GetNumberOfChapters(int title, ref int chapters);
-        [PreserveSig] int GetCurrentVideoAttributes(ref VideoAttributes attributes);
-        [PreserveSig] int GetButtonAtPosition(A1.r1 point, ref int button);
-        [PreserveSig] int GetCmdFromEvent(int cmdId, [In, Out] ref M3 cmd);
+        [PreserveSig] int GetCurrentVideoAttributes(ref DvdVideoAttributes attributes);
+        [PreserveSig] int GetButtonAtPosition(DsPoint point, ref int button);
+        [PreserveSig] int GetCmdFromEvent(int cmdId, [In, Out] ref IDvdCmd cmd);
     }
 }

@@ -13,11 +13,10 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using A1;
 
-namespace A3
+namespace DirectShow
 {
-    internal sealed class DvdNavigator : D3, c1, C1, E1, f1, G1, L3, f3
+    internal sealed class DvdNavigator : IDvdGraphBuilder, IGraphBuilder, IMediaControl, IMediaEventEx, IVideoFrameStep, IVideoWindow, IDvdControl2, IDvdInfo2
     {
         const int S_OK = 0;
         const int E_NOINTERFACE = unchecked((int)0x80004002);
@@ -31,25 +30,25 @@ namespace A3
         const int MenuUops = 0x02 | 0x40 | 0x80;
 
         sealed class Title { public int Angles, Chapters, TitleSet, InSet; }
-        sealed class Command : M3 { }
+        sealed class Command : IDvdCmd { }
 
         // the disc
         string folder;
         bool firstPlay;
         readonly List<Title> titles = new List<Title>();
         int[] audio, subpicture;    // language LCIDs
-        VideoAttributes video;
+        DvdVideoAttributes video;
 
         // the navigator
-        O3 domain = O3.AM_DVD_STOP_DOMAIN;
+        DvdDomain domain = DvdDomain.AM_DVD_STOP_DOMAIN;
         int title, chapter, buttons, button, audioStream, subpictureStream;
-        F3 titleTime;
+        DvdHMSFTimeCode titleTime;
         int titleFps = 25;
         bool started, running, timeEvents, resetOnStop;
         readonly Stopwatch clock = new Stopwatch();
         long steppedFrames;
         int lastCommand;
-        readonly Dictionary<int, M3> commands = new Dictionary<int, M3>();
+        readonly Dictionary<int, IDvdCmd> commands = new Dictionary<int, IDvdCmd>();
 
         // the event queue and the window it is announced to
         readonly Queue<int[]> events = new Queue<int[]>();
@@ -105,7 +104,7 @@ namespace A3
             return lcids;
         }
 
-        void Post(K1 code, int param1 = 0, int param2 = 0)
+        void Post(EventCode code, int param1 = 0, int param2 = 0)
         {
             Control window;
             lock (this.events)
@@ -132,11 +131,11 @@ namespace A3
         {
             lock (this)
             {
-                if (!this.running || !this.timeEvents || this.domain != O3.AM_DVD_TITLE_DOMAIN)
+                if (!this.running || !this.timeEvents || this.domain != DvdDomain.AM_DVD_TITLE_DOMAIN)
                     return;
                 long frames = (long)(this.clock.Elapsed.TotalSeconds * this.titleFps) + this.steppedFrames;
                 long seconds = frames / this.titleFps;
-                this.Post(K1.EC_DVD_CURRENT_HMSF_TIME, BitConverter.ToInt32(new[] {
+                this.Post(EventCode.EC_DVD_CURRENT_HMSF_TIME, BitConverter.ToInt32(new[] {
                     (byte)(seconds / 3600), (byte)(seconds / 60 % 60), (byte)(seconds % 60), (byte)(frames % this.titleFps) }, 0));
             }
         }
@@ -149,20 +148,20 @@ namespace A3
             byte[] vts = this.ReadIfo(string.Format("VTS_{0:00}_0.IFO", t.TitleSet), "DVDVIDEO-VTS");
             if (vts == null)
             {
-                this.Post(K1.EC_DVD_WARNING, 4);     // file open error
+                this.Post(EventCode.EC_DVD_WARNING, 4);     // file open error
                 return S_OK;
             }
             if (t.Chapters == 0)
             {
-                this.Post(K1.EC_DVD_ERROR, 3);       // not authored to the specification
+                this.Post(EventCode.EC_DVD_ERROR, 3);       // not authored to the specification
                 return S_OK;
             }
             int table = U32(vts, 0xCC) * 2048;
             int chain = table + U32(vts, table + 8 + (t.InSet - 1) * 8 + 4);
-            this.titleTime = new F3 { A5 = Bcd(vts[chain + 4]), B5 = Bcd(vts[chain + 5]), C5 = Bcd(vts[chain + 6]), D5 = Bcd(vts[chain + 7] & 0x3F) };
+            this.titleTime = new DvdHMSFTimeCode { Hours = Bcd(vts[chain + 4]), Minutes = Bcd(vts[chain + 5]), Seconds = Bcd(vts[chain + 6]), Frames = Bcd(vts[chain + 7] & 0x3F) };
             this.titleFps = vts[chain + 7] >> 6 == 1 ? 25 : 30;
             this.title = number;
-            this.domain = O3.AM_DVD_TITLE_DOMAIN;
+            this.domain = DvdDomain.AM_DVD_TITLE_DOMAIN;
             this.buttons = this.button = 0;
             this.audioStream = this.audio.Length > 0 ? 0 : -1;
             this.subpictureStream = this.subpicture.Length > 0 ? 0 : -1;
@@ -170,66 +169,66 @@ namespace A3
             this.steppedFrames = 0;
             if (this.running)
                 this.clock.Start();
-            this.Post(K1.EC_DVD_TITLE_CHANGE, number);
-            this.Post(K1.EC_DVD_DOMAIN_CHANGE, (int)O3.AM_DVD_TITLE_DOMAIN);
+            this.Post(EventCode.EC_DVD_TITLE_CHANGE, number);
+            this.Post(EventCode.EC_DVD_DOMAIN_CHANGE, (int)DvdDomain.AM_DVD_TITLE_DOMAIN);
             if (t.Angles > 1)
-                this.Post(K1.EC_DVD_ANGLE_CHANGE, t.Angles, 1);
-            this.Post(K1.EC_DVD_AUDIO_STREAM_CHANGE, this.audioStream);
-            this.Post(K1.EC_DVD_SUBPICTURE_STREAM_CHANGE, this.subpictureStream);
+                this.Post(EventCode.EC_DVD_ANGLE_CHANGE, t.Angles, 1);
+            this.Post(EventCode.EC_DVD_AUDIO_STREAM_CHANGE, this.audioStream);
+            this.Post(EventCode.EC_DVD_SUBPICTURE_STREAM_CHANGE, this.subpictureStream);
             this.StartChapter(1);
-            this.Post(K1.EC_DVD_VALID_UOPS_CHANGE, 0);
+            this.Post(EventCode.EC_DVD_VALID_UOPS_CHANGE, 0);
             return S_OK;
         }
 
         int StartChapter(int number)
         {
             this.chapter = number;
-            this.Post(K1.EC_DVD_CHAPTER_START, number);
+            this.Post(EventCode.EC_DVD_CHAPTER_START, number);
             return S_OK;
         }
 
-        void ShowButtons(O3 menu, int count)
+        void ShowButtons(DvdDomain menu, int count)
         {
             this.domain = menu;
             this.buttons = count;
             this.button = 1;
-            this.Post(K1.EC_DVD_DOMAIN_CHANGE, (int)menu);
-            this.Post(K1.EC_DVD_BUTTON_CHANGE, count, 1);
-            this.Post(K1.EC_DVD_VALID_UOPS_CHANGE, MenuUops);
+            this.Post(EventCode.EC_DVD_DOMAIN_CHANGE, (int)menu);
+            this.Post(EventCode.EC_DVD_BUTTON_CHANGE, count, 1);
+            this.Post(EventCode.EC_DVD_VALID_UOPS_CHANGE, MenuUops);
         }
 
         /// <summary>The button under a point of the video window: equal horizontal bands, 0 for none.</summary>
-        int ButtonAt(r1 point)
+        int ButtonAt(DsPoint point)
         {
-            if (this.buttons == 0 || !this.position.Contains(point.A43, point.B43))
+            if (this.buttons == 0 || !this.position.Contains(point.X, point.Y))
                 return 0;
-            return 1 + (point.B43 - this.position.Top) * this.buttons / this.position.Height;
+            return 1 + (point.Y - this.position.Top) * this.buttons / this.position.Height;
         }
 
         /// <summary>Runs a DVD command; a holder gets the command object, SendEvents announces its start and end.</summary>
-        int Execute(E3 flags, g3 holder, Func<int> command)
+        int Execute(DvdCmdFlags flags, DvdCmdHolder holder, Func<int> command)
         {
             lock (this)
             {
                 int hr = command();
-                if (hr < 0 || holder == null && (flags & E3.DVD_CMD_FLAG_SendEvents) == 0)
+                if (hr < 0 || holder == null && (flags & DvdCmdFlags.DVD_CMD_FLAG_SendEvents) == 0)
                     return hr;
-                M3 cmd = ComBridge.ComObject<M3>(new Command());
+                IDvdCmd cmd = ComBridge.ComObject<IDvdCmd>(new Command());
                 if (holder != null)
-                    holder.A32 = cmd;
-                if ((flags & E3.DVD_CMD_FLAG_SendEvents) != 0)
+                    holder.Cmd = cmd;
+                if ((flags & DvdCmdFlags.DVD_CMD_FLAG_SendEvents) != 0)
                 {
                     int id = ++this.lastCommand;
                     this.commands[id] = cmd;
-                    this.Post(K1.EC_DVD_CMD_START, id);
-                    this.Post(K1.EC_DVD_CMD_END, id, 0);
+                    this.Post(EventCode.EC_DVD_CMD_START, id);
+                    this.Post(EventCode.EC_DVD_CMD_END, id, 0);
                 }
                 return hr;
             }
         }
 
         // IDvdGraphBuilder
-        public int RenderDvdVideoVolume(string path, A3 flags, ref C3 status)
+        public int RenderDvdVideoVolume(string path, AMDvdGraphFlags flags, ref AMDvdRenderStatus status)
         {
             string file = path == null ? null : Resolve(path);
             this.folder = file == null ? null : Path.GetDirectoryName(file);
@@ -245,8 +244,8 @@ namespace A3
                 int v = U16(vmg, 0x100);
                 bool pal = (v >> 12 & 3) == 1;
                 int resolution = v >> 3 & 3;
-                this.video = new VideoAttributes {
-                    Compression = (v >> 14 & 3) == 0 ? VideoCompression.Mpeg1 : VideoCompression.Mpeg2,
+                this.video = new DvdVideoAttributes {
+                    Compression = (v >> 14 & 3) == 0 ? DvdVideoCompression.Mpeg1 : DvdVideoCompression.Mpeg2,
                     FrameRate = pal ? 25 : 30,
                     SourceResolutionX = new[] { 720, 704, 352, 352 }[resolution],
                     SourceResolutionY = (pal ? 576 : 480) / (resolution == 3 ? 2 : 1),
@@ -265,20 +264,20 @@ namespace A3
 
         public int GetDvdInterface(ref Guid riid, ref object dvdInterface)
         {
-            if (riid == typeof(f3).GUID)
+            if (riid == typeof(IDvdInfo2).GUID)
                 dvdInterface = ComBridge.ComObject<object>(this);
-            else if (riid == typeof(L3).GUID)
+            else if (riid == typeof(IDvdControl2).GUID)
                 dvdInterface = ComBridge.ComObject<object>(this);
-            else if (riid == typeof(G1).GUID)
+            else if (riid == typeof(IVideoWindow).GUID)
                 dvdInterface = ComBridge.ComObject<object>(this);
             else
                 return E_NOINTERFACE;
             return S_OK;
         }
 
-        public int GetFiltergraph(ref c1 graph)
+        public int GetFiltergraph(ref IGraphBuilder graph)
         {
-            graph = ComBridge.ComObject<c1>(this);
+            graph = ComBridge.ComObject<IGraphBuilder>(this);
             return S_OK;
         }
 
@@ -295,11 +294,11 @@ namespace A3
                 }
                 this.started = true;
                 if (!this.firstPlay)
-                    this.Post(K1.EC_DVD_NO_FP_PGC);
+                    this.Post(EventCode.EC_DVD_NO_FP_PGC);
                 else
                 {
-                    this.domain = O3.AM_DVD_FIRST_PLAY_DOMAIN;
-                    this.Post(K1.EC_DVD_DOMAIN_CHANGE, (int)O3.AM_DVD_FIRST_PLAY_DOMAIN);
+                    this.domain = DvdDomain.AM_DVD_FIRST_PLAY_DOMAIN;
+                    this.Post(EventCode.EC_DVD_DOMAIN_CHANGE, (int)DvdDomain.AM_DVD_FIRST_PLAY_DOMAIN);
                     this.StartTitle(1);
                 }
                 return S_OK;
@@ -327,31 +326,31 @@ namespace A3
                     this.started = false;
                     // a menu's buttons go with it
                     if (this.buttons > 0)
-                        this.Post(K1.EC_DVD_BUTTON_CHANGE, 0, 0);
+                        this.Post(EventCode.EC_DVD_BUTTON_CHANGE, 0, 0);
                     this.title = this.chapter = this.buttons = this.button = 0;
-                    this.domain = O3.AM_DVD_STOP_DOMAIN;
-                    this.Post(K1.EC_DVD_DOMAIN_CHANGE, (int)O3.AM_DVD_STOP_DOMAIN);
+                    this.domain = DvdDomain.AM_DVD_STOP_DOMAIN;
+                    this.Post(EventCode.EC_DVD_DOMAIN_CHANGE, (int)DvdDomain.AM_DVD_STOP_DOMAIN);
                 }
                 return S_OK;
             }
         }
 
         // IMediaEventEx
-        public int GetEvent(ref K1 eventCode, ref int param1, ref int param2, int msTimeout)
+        public int GetEvent(ref EventCode eventCode, ref int param1, ref int param2, int msTimeout)
         {
             lock (this.events)
             {
                 if (this.events.Count == 0)
                     return E_ABORT;
                 int[] e = this.events.Dequeue();
-                eventCode = (K1)e[0];
+                eventCode = (EventCode)e[0];
                 param1 = e[1];
                 param2 = e[2];
                 return S_OK;
             }
         }
 
-        public int FreeEventParams(K1 eventCode, int param1, int param2) { return S_OK; }
+        public int FreeEventParams(EventCode eventCode, int param1, int param2) { return S_OK; }
 
         public int SetNotifyWindow(IntPtr hwnd, int msg, IntPtr instanceData)
         {
@@ -389,41 +388,41 @@ namespace A3
         }
 
         // IDvdControl2
-        public int PlayTitle(int number, E3 flags, g3 cmd)
+        public int PlayTitle(int number, DvdCmdFlags flags, DvdCmdHolder cmd)
         {
             return this.Execute(flags, cmd, () => this.StartTitle(number));
         }
 
-        public int PlayChapter(int number, E3 flags, g3 cmd)
+        public int PlayChapter(int number, DvdCmdFlags flags, DvdCmdHolder cmd)
         {
-            return this.Execute(flags, cmd, () => this.domain != O3.AM_DVD_TITLE_DOMAIN ? VFW_E_DVD_INVALIDDOMAIN
+            return this.Execute(flags, cmd, () => this.domain != DvdDomain.AM_DVD_TITLE_DOMAIN ? VFW_E_DVD_INVALIDDOMAIN
                 : number < 1 || number > this.titles[this.title - 1].Chapters ? E_INVALIDARG : this.StartChapter(number));
         }
 
-        public int PlayNextChapter(E3 flags, g3 cmd)
+        public int PlayNextChapter(DvdCmdFlags flags, DvdCmdHolder cmd)
         {
-            return this.Execute(flags, cmd, () => this.domain != O3.AM_DVD_TITLE_DOMAIN ? VFW_E_DVD_INVALIDDOMAIN
+            return this.Execute(flags, cmd, () => this.domain != DvdDomain.AM_DVD_TITLE_DOMAIN ? VFW_E_DVD_INVALIDDOMAIN
                 : this.chapter == this.titles[this.title - 1].Chapters ? VFW_E_DVD_OPERATION_INHIBITED : this.StartChapter(this.chapter + 1));
         }
 
-        public int PlayPrevChapter(E3 flags, g3 cmd)
+        public int PlayPrevChapter(DvdCmdFlags flags, DvdCmdHolder cmd)
         {
-            return this.Execute(flags, cmd, () => this.domain != O3.AM_DVD_TITLE_DOMAIN ? VFW_E_DVD_INVALIDDOMAIN
+            return this.Execute(flags, cmd, () => this.domain != DvdDomain.AM_DVD_TITLE_DOMAIN ? VFW_E_DVD_INVALIDDOMAIN
                 : this.StartChapter(Math.Max(1, this.chapter - 1)));
         }
 
-        public int PlayForwards(double speed, E3 flags, g3 cmd)
+        public int PlayForwards(double speed, DvdCmdFlags flags, DvdCmdHolder cmd)
         {
             return this.Execute(flags, cmd, () => S_OK);
         }
 
-        public int ShowMenu(G3 menu, E3 flags, g3 cmd)
+        public int ShowMenu(DvdMenuId menu, DvdCmdFlags flags, DvdCmdHolder cmd)
         {
             return this.Execute(flags, cmd, () => {
-                if (menu == G3.DVD_MENU_Title)
-                    this.ShowButtons(O3.AM_DVD_VMGM_DOMAIN, this.titles.Count);
-                else if (this.domain == O3.AM_DVD_TITLE_DOMAIN)
-                    this.ShowButtons(O3.AM_DVD_VTSM_DOMAIN, this.titles[this.title - 1].Chapters);
+                if (menu == DvdMenuId.DVD_MENU_Title)
+                    this.ShowButtons(DvdDomain.AM_DVD_VMGM_DOMAIN, this.titles.Count);
+                else if (this.domain == DvdDomain.AM_DVD_TITLE_DOMAIN)
+                    this.ShowButtons(DvdDomain.AM_DVD_VTSM_DOMAIN, this.titles[this.title - 1].Chapters);
                 else
                     return VFW_E_DVD_INVALIDDOMAIN;
                 return S_OK;
@@ -432,7 +431,7 @@ namespace A3
 
         public int StillOff() { return S_OK; }
 
-        public int SelectAtPosition(r1 point)
+        public int SelectAtPosition(DsPoint point)
         {
             lock (this)
             {
@@ -440,36 +439,36 @@ namespace A3
                 if (b == 0)
                     return VFW_E_DVD_NO_BUTTON;
                 if (b != this.button)
-                    this.Post(K1.EC_DVD_BUTTON_CHANGE, this.buttons, this.button = b);
+                    this.Post(EventCode.EC_DVD_BUTTON_CHANGE, this.buttons, this.button = b);
                 return S_OK;
             }
         }
 
-        public int ActivateAtPosition(r1 point)
+        public int ActivateAtPosition(DsPoint point)
         {
             lock (this)
             {
                 int b = this.ButtonAt(point);
                 if (b == 0)
                     return VFW_E_DVD_NO_BUTTON;
-                bool rootMenu = this.domain == O3.AM_DVD_VTSM_DOMAIN;
+                bool rootMenu = this.domain == DvdDomain.AM_DVD_VTSM_DOMAIN;
                 this.buttons = this.button = 0;
-                this.Post(K1.EC_DVD_BUTTON_CHANGE, 0, 0);
+                this.Post(EventCode.EC_DVD_BUTTON_CHANGE, 0, 0);
                 if (!rootMenu)
                     return this.StartTitle(b);
-                this.domain = O3.AM_DVD_TITLE_DOMAIN;
-                this.Post(K1.EC_DVD_DOMAIN_CHANGE, (int)O3.AM_DVD_TITLE_DOMAIN);
+                this.domain = DvdDomain.AM_DVD_TITLE_DOMAIN;
+                this.Post(EventCode.EC_DVD_DOMAIN_CHANGE, (int)DvdDomain.AM_DVD_TITLE_DOMAIN);
                 this.StartChapter(b);
-                this.Post(K1.EC_DVD_VALID_UOPS_CHANGE, 0);
+                this.Post(EventCode.EC_DVD_VALID_UOPS_CHANGE, 0);
                 return S_OK;
             }
         }
 
-        public int SetOption(I3 option, bool value)
+        public int SetOption(DvdOptionFlag option, bool value)
         {
-            if (option == I3.AM_DVD_HMSF_TimeCodeEvents)
+            if (option == DvdOptionFlag.AM_DVD_HMSF_TimeCodeEvents)
                 this.timeEvents = value;
-            else if (option == I3.AM_DVD_ResetOnStop)
+            else if (option == DvdOptionFlag.AM_DVD_ResetOnStop)
                 this.resetOnStop = value;
             return S_OK;
         }
@@ -510,9 +509,9 @@ namespace A3
             return S_OK;
         }
 
-        public int GetTotalTitleTime(ref F3 totalTime, ref int timeCodeFlags)
+        public int GetTotalTitleTime(ref DvdHMSFTimeCode totalTime, ref int timeCodeFlags)
         {
-            if (this.domain != O3.AM_DVD_TITLE_DOMAIN)
+            if (this.domain != DvdDomain.AM_DVD_TITLE_DOMAIN)
                 return VFW_E_DVD_INVALIDDOMAIN;
             totalTime = this.titleTime;
             timeCodeFlags = this.titleFps == 25 ? 1 : 2;
@@ -527,19 +526,19 @@ namespace A3
             return S_OK;
         }
 
-        public int GetCurrentVideoAttributes(ref VideoAttributes attributes)
+        public int GetCurrentVideoAttributes(ref DvdVideoAttributes attributes)
         {
             attributes = this.video;
             return S_OK;
         }
 
-        public int GetButtonAtPosition(r1 point, ref int button)
+        public int GetButtonAtPosition(DsPoint point, ref int button)
         {
             button = this.ButtonAt(point);
             return button > 0 ? S_OK : VFW_E_DVD_NO_BUTTON;
         }
 
-        public int GetCmdFromEvent(int cmdId, ref M3 cmd)
+        public int GetCmdFromEvent(int cmdId, ref IDvdCmd cmd)
         {
             lock (this)
             {

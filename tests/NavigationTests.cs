@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using DirectShow;
 using Xunit;
 
 namespace CALVABEX.Tests
@@ -19,7 +20,7 @@ namespace CALVABEX.Tests
             {
                 p.Click("btnnextChap");
                 Player.WaitFor(() => p.Status(1) == "2" && !p.Get<bool>("pendingCmd"));
-                Assert.Null(p.Get<A3.g3>("cmdContext").A32);
+                Assert.Null(p.Get<DvdCmdHolder>("cmdContext").Cmd);
                 Assert.Equal(2, Player.Ui(() => p.Get<NumericUpDown>("ChapterSelector").Value));
                 p.Click("btnnextChap");
                 Thread.Sleep(300);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using DirectShow;
 using Xunit;
 
 namespace CALVABEX.Tests
@@ -131,12 +132,12 @@ namespace CALVABEX.Tests
                 Thread.Sleep(500);  // the window manager may size it again
                 p.Click("btnDiskMenu");
                 Player.WaitFor(() => p.Status(5) == "VMG-Menu");
-                var info = p.Get<A3.f3>("dvdInfo");
+                var info = p.Get<IDvdInfo2>("dvdInfo");
                 // the two menu buttons are bands of the video window
                 Assert.Equal(new[] { 2, 0, 0 }, Player.Ui(() => {
                     var area = new Rectangle(0, 0, p.Form.ClientRectangle.Right, p.Get<Panel>("panel1").Top);
                     return new[] { new Point(area.Right - 1, area.Bottom - 1), new Point(area.Right - 1, area.Bottom), new Point(area.Right, 0) }
-                        .Select(pt => { int b = 0; info.GetButtonAtPosition(new A1.r1 { A43 = pt.X, B43 = pt.Y }, ref b); return b; }).ToArray();
+                        .Select(pt => { int b = 0; info.GetButtonAtPosition(new DsPoint { X = pt.X, Y = pt.Y }, ref b); return b; }).ToArray();
                 }));
             }
         }

@@ -7,7 +7,7 @@ namespace CALVABEX {
     /// Registers and log window: the DVD log, the prohibited user operations and the system
     /// and general registers.
     /// </summary>
-    public class E0 : A4.D4 {
+    public class E0 : Form {
         private System.Windows.Forms.Panel registerPanel;
         private System.Windows.Forms.Label uopsLabel;
         private System.Windows.Forms.Label sprmLabel;

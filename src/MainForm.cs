@@ -11,7 +11,7 @@ namespace CALVABEX {
     /// <summary>
     /// Main window of the DVD player.
     /// </summary>
-    public partial class MainForm : A4.D4 {
+    public partial class MainForm : Form {
 
         /// <summary>
         /// Removes the last two items of the window's system menu by position, then redraws the

@@ -18,11 +18,3 @@ namespace CALVABEX {
         D3      // still
     }
 }
-
-namespace A4 {
-    /// <summary>
-    /// Base class of the player's windows.
-    /// </summary>
-    public class D4 : System.Windows.Forms.Form {
-    }
-}

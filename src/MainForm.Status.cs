@@ -14,7 +14,7 @@ namespace CALVABEX {
         {
             bool open = this.dvdInfo != null;
             // in a menu or a still the title and chapter panels are left to the DVD events
-            if (this.menuMode == D0.B3) {
+            if (this.menuMode == MenuMode.None) {
                 this.statusBarPanel1.Text = open ? this.currentTitle.ToString() : null;
                 this.statusBarPanel1.ToolTipText = "Title number";
                 this.statusBarPanel5.Text = open ? this.currentChapter.ToString() : null;
@@ -23,9 +23,9 @@ namespace CALVABEX {
             this.statusBarPanel2.Text = open ? string.Format("{0:00}:{1:00}:{2:00}:{3:00}",
                 this.totalTime.Hours, this.totalTime.Minutes, this.totalTime.Seconds, this.totalTime.Frames) : null;
             switch (this.playState) {
-                case C0.C2: this.statusBarPanel6.Text = "Playing"; break;
-                case C0.D2: this.statusBarPanel6.Text = "Paused"; break;
-                case C0.E2: this.statusBarPanel6.Text = "Stopped"; break;
+                case PlayState.Playing: this.statusBarPanel6.Text = "Playing"; break;
+                case PlayState.Paused: this.statusBarPanel6.Text = "Paused"; break;
+                case PlayState.Stopped: this.statusBarPanel6.Text = "Stopped"; break;
                 default: this.statusBarPanel6.Text = null; break;
             }
             int domain = (int)this.currentDomain;

@@ -68,10 +68,10 @@ namespace CALVABEX {
 		static string workingDir;
 		bool activated;
 		bool pendingCmd=false;
-		 C0 playState;
-		 C0 lastPlayState;
+		 PlayState playState;
+		 PlayState lastPlayState;
 
-        D0 menuMode; 
+        MenuMode menuMode; 
         bool fullScreen;
 	
         IDvdGraphBuilder dvdGraph=null;
@@ -660,7 +660,7 @@ namespace CALVABEX {
         private void MainForm_Closing(object sender, CancelEventArgs e)
         {
 			if(this.mediaControl!=null) {
-				if( (this.playState==C0.C2)||(this.playState==C0.D2))
+				if( (this.playState==PlayState.Playing)||(this.playState==PlayState.Paused))
 				this.mediaControl.Stop();
 			}
 			this.CloseInterfaces();
@@ -706,9 +706,9 @@ namespace CALVABEX {
 		}
 		private void btnplay_Click(object sender, EventArgs e)
         {
-			// C0.B2 is the state with no graph, so Play builds one. In other states Play resumes
-			// the existing graph and, while in a still, ends that still.
-			if(playState == C0.B2) {
+			// With no graph Play builds one. In other states Play resumes the existing graph and,
+			// while in a still, ends that still.
+			if(playState == PlayState.NoGraph) {
 				// a failed start leaves the player as it was, ready for another try
 				if(!PlayDvd())
 					return;
@@ -716,14 +716,14 @@ namespace CALVABEX {
 				if(mediaControl == null) {
 					return;
 				}
-				if(playState == C0.C2)
+				if(playState == PlayState.Playing)
 					return;
 
 				logForm.G4("'Play' clicked");
 				int hr = mediaControl.Run();
 				if (hr>=0)
-                    playState = C0.C2;
-				if(menuMode==D0.D3) {
+                    playState = PlayState.Playing;
+				if(menuMode==MenuMode.Still) {
                     if (dvdControl != null)
                         hr = dvdControl.StillOff();
 				}
@@ -740,26 +740,26 @@ namespace CALVABEX {
 		}
 		private void btnpause_Click(object sender, EventArgs e)
 		{
-			if(mediaControl == null || playState != C0.C2)
+			if(mediaControl == null || playState != PlayState.Playing)
 				return;
 
 			logForm.G4("'Pause' clicked");
 			int hr = mediaControl.Pause();
 			if(hr>=0) {
-                playState = C0.D2;
+                playState = PlayState.Paused;
 				UpdateButtons();
 				a1();
 			}
 		}
 		private void btnstop_Click(object sender, EventArgs e)
 		{
-			if(mediaControl == null || playState != C0.C2 && playState != C0.D2)
+			if(mediaControl == null || playState != PlayState.Playing && playState != PlayState.Paused)
 				return;
 		
 			logForm.G4("'Stop' clicked");
 			int hr = mediaControl.Stop();
 			if(hr>=0) {
-                playState = C0.E2;
+                playState = PlayState.Stopped;
 				UpdateButtons();
 				a1();
 
@@ -783,9 +783,9 @@ namespace CALVABEX {
 			logForm.G4("'FrameStep' clicked");
 			// Frame stepping needs a paused graph, so the graph is paused first if it is not
 			// already paused.
-			if(playState!=C0.D2)
+			if(playState!=PlayState.Paused)
 				mediaControl.Pause();
-            playState = C0.D2;
+            playState = PlayState.Paused;
 
 			frameStep.Step(1, (object)null);
 
@@ -795,7 +795,7 @@ namespace CALVABEX {
 
 		private void btnnextChap_Click(object sender, System.EventArgs e)
 		{
-            if (playState != C0.C2 || dvdControl == null)
+            if (playState != PlayState.Playing || dvdControl == null)
                     return;
             logForm.G4("'Next Chapter' clicked");
             int hr = dvdControl.PlayNextChapter(DvdCmdFlags.DVD_CMD_FLAG_SendEvents, cmdContext);
@@ -810,7 +810,7 @@ namespace CALVABEX {
 		
 		private void btnprevChap_Click(object sender, EventArgs e)
         {
-            if (playState != C0.C2 || dvdControl == null)
+            if (playState != PlayState.Playing || dvdControl == null)
                 return;
             logForm.G4("'Previous Chapter' clicked");
             int hr = dvdControl.PlayPrevChapter(DvdCmdFlags.DVD_CMD_FLAG_SendEvents, cmdContext);
@@ -828,14 +828,14 @@ namespace CALVABEX {
 		}
 		private void btnRootMenu_Click(object sender, System.EventArgs e)
         {
-			if(playState != C0.C2 || dvdControl == null)
+			if(playState != PlayState.Playing || dvdControl == null)
 				return;
 			logForm.G4("'Root Menu' clicked");
             dvdControl.ShowMenu(DvdMenuId.DVD_MENU_Root, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, null);
 		}
 		private void btnDiskMenu_Click(object sender, System.EventArgs e)
         {
-			if(playState != C0.C2 || this.dvdControl == null)
+			if(playState != PlayState.Playing || this.dvdControl == null)
 				return;
 			logForm.G4("'Disc Menu' clicked");
             dvdControl.ShowMenu(DvdMenuId.DVD_MENU_Title, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, null);
@@ -890,7 +890,7 @@ namespace CALVABEX {
 					Marshal.ThrowExceptionForHR(hr);
 
 				
-				playState = C0.C2;
+				playState = PlayState.Playing;
 				pendingCmd=false;
 				return true;
 			}
@@ -1022,7 +1022,7 @@ namespace CALVABEX {
 		/// <summary>
 		/// Tears down in this order: stop the graph, detach event notification, detach the video
 		/// window from this form, then release the COM objects. Any exception is swallowed, and
-		/// playState always ends as C0.B2, so the next Play rebuilds the graph.
+		/// playState always ends as PlayState.NoGraph, so the next Play rebuilds the graph.
 		/// </summary>
 		private void CloseInterfaces()
         {
@@ -1042,7 +1042,7 @@ namespace CALVABEX {
                     mediaControl.Stop();
                     mediaControl = null;
                 }
-                playState = C0.E2;
+                playState = PlayState.Stopped;
 
                 if (mediaEvent != null)
                 {
@@ -1077,7 +1077,7 @@ namespace CALVABEX {
                 if (dvdGraph != null)
                     Marshal.ReleaseComObject(dvdGraph);
                 dvdGraph = null;
-                playState = C0.B2;
+                playState = PlayState.NoGraph;
 			}
 			catch (Exception)	{}
 		}
@@ -1256,10 +1256,10 @@ namespace CALVABEX {
 						// nonzero duration is a timed still, so the title and chapter panels are
 						// cleared.
 						if(lParam1 == 0) {
-							menuMode=D0.C3;
+							menuMode=MenuMode.Buttons;
 							txt = "Navigated to Menu";
 						} else { 
-							menuMode=D0.D3;
+							menuMode=MenuMode.Still;
 							this.statusBarPanel1.Text = null;
 							this.statusBarPanel5.Text = null;
 							txt = "Navigated to Still";
@@ -1271,8 +1271,8 @@ namespace CALVABEX {
 						#endregion
 						break;
 					case EventCode.EC_DVD_STILL_OFF:
-						if(menuMode == D0.D3)
-							menuMode = D0.B3;
+						if(menuMode == MenuMode.Still)
+							menuMode = MenuMode.None;
 						logForm.G4("Navigated from Still");
 						break;
 					case EventCode.EC_DVD_BUTTON_CHANGE:
@@ -1283,16 +1283,16 @@ namespace CALVABEX {
 
 						if(lParam1 <= 0)
 						{
-							menuMode = D0.B3;
+							menuMode = MenuMode.None;
 							logForm.G4("Navigated from Menu");
 						}
 						else
 						{
 							// "Navigated to Menu" is logged only when entering a menu, not each
 							// time the highlighted button moves.
-							if(menuMode != D0.C3)
+							if(menuMode != MenuMode.Buttons)
 								logForm.G4("Navigated to Menu");
-							menuMode = D0.C3;
+							menuMode = MenuMode.Buttons;
 							// In menu mode the title and chapter panels are reused to show the
 							// current button and the button count; their tooltips are changed to
 							// match.
@@ -1491,19 +1491,19 @@ namespace CALVABEX {
 			if(this.playState != this.lastPlayState) {
 				ResetColors(this.panel1);
 
-				if(this.playState == C0.C2) {
+				if(this.playState == PlayState.Playing) {
 					this.btnplay.BackColor = System.Drawing.SystemColors.ControlDark;
 					this.btnplay.Enabled = false;
 					this.btnExit.Enabled = false;
 					this.btnfolder.Enabled = false;
 				}
-				if(this.playState == C0.E2) {
+				if(this.playState == PlayState.Stopped) {
 					this.btnstop.BackColor = System.Drawing.SystemColors.ControlDark;
 					this.btnstop.Enabled = false;
 					this.btnExit.Enabled = true;
 					this.btnfolder.Enabled = true;
 				}
-				if(this.playState == C0.D2) {
+				if(this.playState == PlayState.Paused) {
 					this.btnpause.BackColor = System.Drawing.SystemColors.ControlDark;
 					this.btnpause.Enabled = false;
 					this.btnExit.Enabled = false;
@@ -1518,7 +1518,7 @@ namespace CALVABEX {
 			Cursor.Current = Cursors.Default; 
 
 			// Change the cursor if on a button.
-			if(this.dvdControl == null ||  menuMode != D0.C3)
+			if(this.dvdControl == null ||  menuMode != MenuMode.Buttons)
 				return;
 
 			DsPoint pt = default(DsPoint);
@@ -1532,7 +1532,7 @@ namespace CALVABEX {
 
         private void MainForm_MouseDown(object sender, MouseEventArgs e)
         {
-            if (this.dvdControl == null || menuMode != D0.C3)
+            if (this.dvdControl == null || menuMode != MenuMode.Buttons)
                 return;
             logForm.G4("Current Button activated");
 

@@ -37,11 +37,11 @@ namespace CALVABEX.Tests
         public void CommandLinePlaysAVideoTsIfoAndIgnoresAnyOtherPath()
         {
             using (var p = Player.WithDisc(false, true, 0, 3))
-                Assert.Equal(C0.C2, p.Get<C0>("playState"));
+                Assert.Equal(PlayState.Playing, p.Get<PlayState>("playState"));
             string dir = Player.NewDir();
             string vts = Path.Combine(Path.GetDirectoryName(Disc.Make(dir, false, true, 0, 3)), "VTS_01_0.IFO");
             using (var p = new Player(vts, dir))
-                Assert.Equal(C0.B2, p.Get<C0>("playState"));
+                Assert.Equal(PlayState.NoGraph, p.Get<PlayState>("playState"));
         }
 
         [Fact]
@@ -61,7 +61,7 @@ namespace CALVABEX.Tests
             using (var p = Player.WithDisc(false, true, 0, 3))
             {
                 p.Click("btnpause");
-                Assert.Equal(C0.D2, p.Get<C0>("playState"));
+                Assert.Equal(PlayState.Paused, p.Get<PlayState>("playState"));
                 Assert.Equal(SystemColors.ControlDark, Player.Ui(() => p.Get<Button>("btnpause").BackColor));
                 p.Click("btnplay");
                 Assert.Equal("Playing", p.Status(4));
@@ -113,13 +113,13 @@ namespace CALVABEX.Tests
                     System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box)));
                 Player.Ui(() => box.Close());
                 Player.WaitFor(() => !box.Visible);
-                Assert.Equal(C0.B2, p.Get<C0>("playState"));
+                Assert.Equal(PlayState.NoGraph, p.Get<PlayState>("playState"));
                 Assert.True(Player.Ui(() => p.Get<Button>("btnfolder").Enabled && p.Get<Panel>("LogoPanel").Visible));
             }
             using (var p = Player.WithDisc(false, true, 1, 3))
             {
                 Player.WaitFor(() => p.Log.Contains("Error: Error opening a file"));
-                Assert.Equal(C0.E2, p.Get<C0>("playState"));
+                Assert.Equal(PlayState.Stopped, p.Get<PlayState>("playState"));
             }
         }
 
@@ -150,7 +150,7 @@ namespace CALVABEX.Tests
                 Player.Ui(() => p.Form.Close());
                 Assert.True(Player.Ui(() => p.Form.IsDisposed));
                 Assert.Null(p.Get<object>("dvdGraph"));
-                Assert.Equal(C0.B2, p.Get<C0>("playState"));
+                Assert.Equal(PlayState.NoGraph, p.Get<PlayState>("playState"));
             }
         }
     }

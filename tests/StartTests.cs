@@ -81,7 +81,7 @@ namespace CALVABEX.Tests
                 Assert.Equal("Open Media File...(" + p.Dir + ")", Player.Ui(() => dialog.Text));
                 Player.Ui(() => dialog.Close());
                 Player.WaitFor(() => !dialog.Visible);
-                Assert.Equal(C0.B2, p.Get<C0>("playState"));
+                Assert.Equal(PlayState.NoGraph, p.Get<PlayState>("playState"));
                 Assert.Contains("LastDVD=" + p.Dir + "\n", p.Ini);
             }
         }

@@ -615,7 +615,7 @@ namespace CALVABEX {
 
         bool helperReady=false;
 		DvdCmdHolder cmdContext = new DvdCmdHolder();		// context of the last issued command
-		E0 logForm = new E0();	// dvd log form
+		RegistersForm logForm = new RegistersForm();	// dvd log form
 
 		public static short[] gprmRegisters = new short[16];
 		public static short[] sprmRegisters = new short[24];
@@ -719,7 +719,7 @@ namespace CALVABEX {
 				if(playState == PlayState.Playing)
 					return;
 
-				logForm.G4("'Play' clicked");
+				logForm.AddLog("'Play' clicked");
 				int hr = mediaControl.Run();
 				if (hr>=0)
                     playState = PlayState.Playing;
@@ -743,7 +743,7 @@ namespace CALVABEX {
 			if(mediaControl == null || playState != PlayState.Playing)
 				return;
 
-			logForm.G4("'Pause' clicked");
+			logForm.AddLog("'Pause' clicked");
 			int hr = mediaControl.Pause();
 			if(hr>=0) {
                 playState = PlayState.Paused;
@@ -756,7 +756,7 @@ namespace CALVABEX {
 			if(mediaControl == null || playState != PlayState.Playing && playState != PlayState.Paused)
 				return;
 		
-			logForm.G4("'Stop' clicked");
+			logForm.AddLog("'Stop' clicked");
 			int hr = mediaControl.Stop();
 			if(hr>=0) {
                 playState = PlayState.Stopped;
@@ -780,7 +780,7 @@ namespace CALVABEX {
 			if(frameStep == null || mediaControl == null)
 				return;
 
-			logForm.G4("'FrameStep' clicked");
+			logForm.AddLog("'FrameStep' clicked");
 			// Frame stepping needs a paused graph, so the graph is paused first if it is not
 			// already paused.
 			if(playState!=PlayState.Paused)
@@ -797,7 +797,7 @@ namespace CALVABEX {
 		{
             if (playState != PlayState.Playing || dvdControl == null)
                     return;
-            logForm.G4("'Next Chapter' clicked");
+            logForm.AddLog("'Next Chapter' clicked");
             int hr = dvdControl.PlayNextChapter(DvdCmdFlags.DVD_CMD_FLAG_SendEvents, cmdContext);
             if(hr<0) 
                 return;
@@ -812,7 +812,7 @@ namespace CALVABEX {
         {
             if (playState != PlayState.Playing || dvdControl == null)
                 return;
-            logForm.G4("'Previous Chapter' clicked");
+            logForm.AddLog("'Previous Chapter' clicked");
             int hr = dvdControl.PlayPrevChapter(DvdCmdFlags.DVD_CMD_FLAG_SendEvents, cmdContext);
             if(hr<0) 
                 return;
@@ -830,14 +830,14 @@ namespace CALVABEX {
         {
 			if(playState != PlayState.Playing || dvdControl == null)
 				return;
-			logForm.G4("'Root Menu' clicked");
+			logForm.AddLog("'Root Menu' clicked");
             dvdControl.ShowMenu(DvdMenuId.DVD_MENU_Root, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, null);
 		}
 		private void btnDiskMenu_Click(object sender, System.EventArgs e)
         {
 			if(playState != PlayState.Playing || this.dvdControl == null)
 				return;
-			logForm.G4("'Disc Menu' clicked");
+			logForm.AddLog("'Disc Menu' clicked");
             dvdControl.ShowMenu(DvdMenuId.DVD_MENU_Title, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, null);
 		}
 		#endregion
@@ -845,8 +845,8 @@ namespace CALVABEX {
 		#region DVD Playback Code
 
 		private bool PlayDvd() {	
-			this.logForm.F4();	// clear dvd log
-			this.logForm.G4("DVD Log for "+dvdPath);
+			this.logForm.ClearLog();	// clear dvd log
+			this.logForm.AddLog("DVD Log for "+dvdPath);
 			// pendingCmd stays true from here until startup succeeds. On failure it is cleared by
 			// CloseInterfaces.
 			pendingCmd = true;
@@ -1180,7 +1180,7 @@ namespace CALVABEX {
 						ignoreChapterChange=true;	// dont set again
 						ChapterSelector.Value = currentChapter;
 						ignoreChapterChange=false;
-						logForm.G4("Navigated to Chapter " + currentChapter.ToString());
+						logForm.AddLog("Navigated to Chapter " + currentChapter.ToString());
 						#endregion
 						break;
 					case EventCode.EC_DVD_TITLE_CHANGE:			// Current title change.
@@ -1189,7 +1189,7 @@ namespace CALVABEX {
 						int timeCodeFlags = 0;
 						dvdInfo.GetTotalTitleTime(ref totalTime, ref timeCodeFlags);
 						this.a1();
-						logForm.G4("Navigated to Title " + currentTitle.ToString());
+						logForm.AddLog("Navigated to Title " + currentTitle.ToString());
 						}
 						break;
 					case EventCode.EC_DVD_DOMAIN_CHANGE:			// change in the DVD domain. 
@@ -1216,7 +1216,7 @@ namespace CALVABEX {
 								break;
 
 						}
-						logForm.G4("Navigated to " +domain + " Domain" );
+						logForm.AddLog("Navigated to " +domain + " Domain" );
 						if(currentDomain == DvdDomain.AM_DVD_TITLE_DOMAIN ) {
 							int pNumChapters = 0;
 							// The chapter count is read for currentTitle, which comes from the
@@ -1265,7 +1265,7 @@ namespace CALVABEX {
 							txt = "Navigated to Still";
 						}
 
-						logForm.G4(string.Format("{0}, Duration {1} seconds", txt, lParam2.ToString()) );
+						logForm.AddLog(string.Format("{0}, Duration {1} seconds", txt, lParam2.ToString()) );
 
 						}
 						#endregion
@@ -1273,7 +1273,7 @@ namespace CALVABEX {
 					case EventCode.EC_DVD_STILL_OFF:
 						if(menuMode == MenuMode.Still)
 							menuMode = MenuMode.None;
-						logForm.G4("Navigated from Still");
+						logForm.AddLog("Navigated from Still");
 						break;
 					case EventCode.EC_DVD_BUTTON_CHANGE:
 						#region EC_DVD_BUTTON_CHANGE
@@ -1284,14 +1284,14 @@ namespace CALVABEX {
 						if(lParam1 <= 0)
 						{
 							menuMode = MenuMode.None;
-							logForm.G4("Navigated from Menu");
+							logForm.AddLog("Navigated from Menu");
 						}
 						else
 						{
 							// "Navigated to Menu" is logged only when entering a menu, not each
 							// time the highlighted button moves.
 							if(menuMode != MenuMode.Buttons)
-								logForm.G4("Navigated to Menu");
+								logForm.AddLog("Navigated to Menu");
 							menuMode = MenuMode.Buttons;
 							// In menu mode the title and chapter panels are reused to show the
 							// current button and the button count; their tooltips are changed to
@@ -1300,7 +1300,7 @@ namespace CALVABEX {
 							this.statusBarPanel1.ToolTipText="Current Button";
 							this.statusBarPanel5.Text = lParam1.ToString();
 							this.statusBarPanel5.ToolTipText="Number of Buttons";
-							this.logForm.G4("Menu Button "+lParam2.ToString() + " of "+lParam1.ToString() + " selected");
+							this.logForm.AddLog("Menu Button "+lParam2.ToString() + " of "+lParam1.ToString() + " selected");
 						}
 						}
                         #endregion
@@ -1324,7 +1324,7 @@ namespace CALVABEX {
 							dvdInfo.GetSubpictureLanguage(lParam1, ref LCID);
 							txt = DecodeLCID(LCID);
 						}
-						this.logForm.G4("SubPic Stream now "+lParam1 + " (" + txt +")");
+						this.logForm.AddLog("SubPic Stream now "+lParam1 + " (" + txt +")");
 						}
 						break;
 					case EventCode.EC_DVD_AUDIO_STREAM_CHANGE:		// p1=new stream
@@ -1339,20 +1339,20 @@ namespace CALVABEX {
 							txt = DecodeLCID(LCID);
 							
 						}
-						this.logForm.G4("Audio Stream now "+lParam1 + " (" + txt +")");
+						this.logForm.AddLog("Audio Stream now "+lParam1 + " (" + txt +")");
 						}
 						break;
 					case EventCode.EC_DVD_ANGLE_CHANGE:		// p1=number of angles * p2=current angle
 						this.angleCount = lParam1;
 						this.currentAngle = lParam2;
-						this.logForm.G4("Angle Stream now "+lParam2);
+						this.logForm.AddLog("Angle Stream now "+lParam2);
 						break;
 					case EventCode.EC_DVD_PLAYBACK_STOPPED:				// p1=reason
 						a1();
 						timer1.Enabled = false;
 						btnRegisters.Enabled = false;
 						btnfolder.Enabled = true;
-						logForm.G4("Navigation Stopped" + lParam1);
+						logForm.AddLog("Navigation Stopped" + lParam1);
 						break;
 					case EventCode.EC_DVD_VALID_UOPS_CHANGE:	// p1=prohibited user operations
 						// lParam1 is a bit mask of prohibited operations. A clear bit enables the
@@ -1366,10 +1366,10 @@ namespace CALVABEX {
 						ChapterSelector.Enabled		= (prohibitedUops & UOP_FLAG_Play_Chapter) == 0;
 						btnDiskMenu.Enabled	= (prohibitedUops & UOP_FLAG_ShowMenu_Title) == 0;
 						btnRootMenu.Enabled	= (prohibitedUops & UOP_FLAG_ShowMenu_Root) == 0;
-						logForm.B4(prohibitedUops);
+						logForm.ShowProhibited(prohibitedUops);
 						break;
 					case EventCode.EC_DVD_BUTTON_AUTO_ACTIVATED: // Button activated due to button default time out. p1: button number being activated
-						this.logForm.G4("Menu Button "+lParam1+" auto-activated");
+						this.logForm.AddLog("Menu Button "+lParam1+" auto-activated");
 						break;
 					case EventCode.EC_DVD_ERROR:		// fail
 					{
@@ -1385,7 +1385,7 @@ namespace CALVABEX {
 							case 8: lString = "Volume cannot be played because the disc is not authored to be played in the decoder's region"; 	break;
 							default: lString = "Unknown Error";															break;
 						}
-                        this.logForm.H4(true, lString);
+                        this.logForm.AddError(true, lString);
 						// Any DVD error stops playback. For warnings, only the file open, seek and
 						// read cases (4 to 6) are treated as fatal.
 						btnstop_Click(null,null);
@@ -1404,20 +1404,20 @@ namespace CALVABEX {
 							case 6: lString = "File read error"; fatal=true;								break;
 							default: lString = "Unknown warning";											break;
 						}
-						this.logForm.H4(fatal, lString);
+						this.logForm.AddError(fatal, lString);
 						if(fatal)
 							this.btnstop_Click(null,null);
 						break;
 					}
 
                     case EventCode.EC_COMPLETE:
-						this.logForm.G4("Completed");
+						this.logForm.AddLog("Completed");
 						break;
 					case EventCode.EC_ACTIVATE:
 						if(lParam1!=0)
-							logForm.G4("DVD Navigation activated");
+							logForm.AddLog("DVD Navigation activated");
 						else
-							logForm.G4("DVD Navigation inactive");
+							logForm.AddLog("DVD Navigation inactive");
 						break;
 
                     case EventCode.EC_DVD_CURRENT_TIME:
@@ -1534,7 +1534,7 @@ namespace CALVABEX {
         {
             if (this.dvdControl == null || menuMode != MenuMode.Buttons)
                 return;
-            logForm.G4("Current Button activated");
+            logForm.AddLog("Current Button activated");
 
             DsPoint pt = default(DsPoint);
             pt.X = e.X;
@@ -1606,8 +1606,8 @@ namespace CALVABEX {
 			// The buffers have fixed sizes: 24 system registers and 16 general registers.
 			dvdInfo.GetAllSPRMs(sprmRegisters);	
 			dvdInfo.GetAllGPRMs(gprmRegisters);	
-			this.logForm.C4(sprmRegisters);
-			this.logForm.D4(gprmRegisters);
+			this.logForm.ShowSystemRegisters(sprmRegisters);
+			this.logForm.ShowGeneralRegisters(gprmRegisters);
 			this.timer1.Enabled = running;
 		}
 

@@ -63,9 +63,9 @@ namespace CALVABEX.Tests
         public T Get<T>(string field) => Ui(() => (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form));
         public void Click(string button) => Ui(() => Get<Button>(button).PerformClick());
         public object Call(string method, params object[] args) => Ui(() => typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args));
-        public string[] Log => Ui(() => Get<E0>("logForm").Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray());
+        public string[] Log => Ui(() => Get<RegistersForm>("logForm").Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray());
         /// <summary>The registers window's lines: SPRM, GPRM and the prohibited user operations.</summary>
-        public string[] Labels => Ui(() => Get<E0>("logForm").Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Label>()).Select(l => l.Text).ToArray());
+        public string[] Labels => Ui(() => Get<RegistersForm>("logForm").Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Label>()).Select(l => l.Text).ToArray());
         /// <summary>The text of the status bar's panel at that place: title, chapter, elapsed, total, status, domain, resolution, aspect, frame rate, compression.</summary>
         public string Status(int panel) => Ui(() => Get<StatusBar>("statusBar1").Panels[panel].Text);
         public string Ini => File.ReadAllText(Path.Combine(Dir, "IFOHelper.ini"));

@@ -7,7 +7,7 @@ namespace CALVABEX {
     /// Registers and log window: the DVD log, the prohibited user operations and the system
     /// and general registers.
     /// </summary>
-    public class E0 : Form {
+    public class RegistersForm : Form {
         private System.Windows.Forms.Panel registerPanel;
         private System.Windows.Forms.Label uopsLabel;
         private System.Windows.Forms.Label sprmLabel;
@@ -21,7 +21,7 @@ namespace CALVABEX {
             "SubPic Menu", "Audio Menu", "Angle Menu", "Chapter Menu", "Resume", "Button", "Still Off",
             "Pause", "Audio Stream", "SubPic Stream", "Angle", "Karaoke Mode", "Video Mode" };
 
-        public E0() {
+        public RegistersForm() {
             InitializeComponent();
         }
 
@@ -69,21 +69,21 @@ namespace CALVABEX {
             this.logList.IntegralHeight = false;
             this.logList.Name = "logList";
             // 
-            // E0
+            // RegistersForm
             // 
             this.ClientSize = new System.Drawing.Size(440, 300);
             this.Controls.Add(this.logList);
             this.Controls.Add(this.registerPanel);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
-            this.Name = "E0";
+            this.Name = "RegistersForm";
             this.ShowInTaskbar = false;
             this.Text = "DVD Registers and Log";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.E0_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.RegistersForm_FormClosing);
             this.registerPanel.ResumeLayout(false);
             this.ResumeLayout(false);
         }
 
-        private void E0_FormClosing(object sender, FormClosingEventArgs e) {
+        private void RegistersForm_FormClosing(object sender, FormClosingEventArgs e) {
             // the close box only hides the window, so the Registers button can show it again
             if (e.CloseReason != CloseReason.UserClosing)
                 return;
@@ -94,7 +94,7 @@ namespace CALVABEX {
         /// <summary>
         /// Adds a line to the log.
         /// </summary>
-        public void G4(string text) {
+        public void AddLog(string text) {
             this.logList.Items.Add(text);
             this.logList.TopIndex = this.logList.Items.Count - 1;
         }
@@ -102,21 +102,21 @@ namespace CALVABEX {
         /// <summary>
         /// Clears the log.
         /// </summary>
-        public void F4() {
+        public void ClearLog() {
             this.logList.Items.Clear();
         }
 
         /// <summary>
         /// Adds an error (fatal) or warning line to the log.
         /// </summary>
-        public void H4(bool fatal, string text) {
-            this.G4((fatal ? "Error: " : "Warning: ") + text);
+        public void AddError(bool fatal, string text) {
+            this.AddLog((fatal ? "Error: " : "Warning: ") + text);
         }
 
         /// <summary>
         /// Shows the prohibited user operations.
         /// </summary>
-        public void B4(long uops) {
+        public void ShowProhibited(long uops) {
             var names = new System.Collections.Generic.List<string>();
             for (int i = 0; i < uopNames.Length; i++)
                 if ((uops & (1L << i)) != 0)
@@ -127,7 +127,7 @@ namespace CALVABEX {
         /// <summary>
         /// Shows the system registers (SPRM).
         /// </summary>
-        public void C4(short[] sprm) {
+        public void ShowSystemRegisters(short[] sprm) {
             // SPRM 8 holds the button number times 1024
             this.sprmLabel.Text = string.Format("SPRM  Title {0}  Chapter {1}  Audio {2}  SubPic {3}  Angle {4}  Button {5}",
                 sprm[4], sprm[7], sprm[1], sprm[2], sprm[3], sprm[8] / 1024);
@@ -136,7 +136,7 @@ namespace CALVABEX {
         /// <summary>
         /// Shows the general registers (GPRM).
         /// </summary>
-        public void D4(short[] gprm) {
+        public void ShowGeneralRegisters(short[] gprm) {
             this.gprmLabel.Text = "GPRM  " + string.Join(" ", gprm);
         }
     }

@@ -599,13 +599,13 @@ namespace CALVABEX {
             Application.EnableVisualStyles();
 
             workingDir = Environment.CurrentDirectory;
-			short _val = global::CALVABEX.A0.InitNetHelper(workingDir);
+			short _val = IniFile.InitNetHelper(workingDir);
             // A positive return from InitNetHelper marks the helper as initialised.
             helperReady = (_val > 0);
 
             // save the app info
-			global::CALVABEX.A0.SetIniString("Version",Application.ProductVersion.ToString());
-			global::CALVABEX.A0.SetIniString("CmdArg",args.ToString());
+			IniFile.SetIniString("Version",Application.ProductVersion.ToString());
+			IniFile.SetIniString("CmdArg",args.ToString());
 
 			// we want to open up automatically
 			if (args.Length > 1)
@@ -641,7 +641,7 @@ namespace CALVABEX {
 
             this.MainForm_Resize(sender, null);
             
-            short RegWinVisible = global::CALVABEX.A0.GetIniBool("RegWinVisible");
+            short RegWinVisible = IniFile.GetIniBool("RegWinVisible");
             if (RegWinVisible != 0)
                 this.btnRegisters_Click(null, null);
 
@@ -652,7 +652,7 @@ namespace CALVABEX {
                 return;
             // The command-line path is saved and played only when it names a VIDEO_TS.IFO file.
             if (FindLast("VIDEO_TS.IFO", this.dvdPath) > 0) {
-                global::CALVABEX.A0.SetIniPath("LastDVD", this.dvdPath);
+                IniFile.SetIniPath("LastDVD", this.dvdPath);
                 this.btnplay_Click(null, null);
             }
         }
@@ -685,7 +685,7 @@ namespace CALVABEX {
 			// new graph.
 			this.CloseMedia_Click(null, null);
 			sDir = d.FileName;
-			global::CALVABEX.A0.SetIniPath("LastDVD", sDir);
+			IniFile.SetIniPath("LastDVD", sDir);
 			dvdPath = d.FileName.ToUpper();
 
 			if (FindLast("VIDEO_TS.IFO", this.dvdPath) > 0) {
@@ -1614,7 +1614,7 @@ namespace CALVABEX {
 		private void btnExit_Click(object sender, System.EventArgs e)
 		{
 
-            global::CALVABEX.A0.SetIniBool("RegWinVisible", logForm.Visible);
+            IniFile.SetIniBool("RegWinVisible", logForm.Visible);
 			this.Close();
 		}
     }

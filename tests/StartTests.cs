@@ -75,7 +75,7 @@ namespace CALVABEX.Tests
             using (var p = new Player())
             {
                 System.IO.File.WriteAllText(System.IO.Path.Combine(p.Dir, "IFOHelper.ini"), "");
-                Player.Ui(() => CALVABEX.A0.SetIniPath("LastDVD", p.Dir + "/VIDEO_TS.IFO"));
+                Player.Ui(() => IniFile.SetIniPath("LastDVD", p.Dir + "/VIDEO_TS.IFO"));
                 Player.Later(() => p.Get<Button>("btnfolder").PerformClick());
                 var dialog = Player.OpenForm("Open Media File");
                 Assert.Equal("Open Media File...(" + p.Dir + ")", Player.Ui(() => dialog.Text));

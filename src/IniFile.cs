@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 // Library for saving settings into ini files.
 namespace CALVABEX
 {
-    public class A0
+    public class IniFile
     {
         /// <summary>
         /// Every import binds by EntryPoint, so the C# name may differ from the export. Explicit

@@ -10,7 +10,7 @@ namespace CALVABEX {
         /// Refreshes the status bar from the play state, the position on the disc and the
         /// current video attributes.
         /// </summary>
-        void a1()
+        void UpdateStatusBar()
         {
             bool open = this.dvdInfo != null;
             // in a menu or a still the title and chapter panels are left to the DVD events

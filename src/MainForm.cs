@@ -698,7 +698,7 @@ namespace CALVABEX {
         {
 			this.CloseInterfaces();
 			this.UpdateButtons();
-			this.a1();
+			this.UpdateStatusBar();
 		}
 		private void Close_Click (object sender, System.EventArgs e)
 		{
@@ -729,7 +729,7 @@ namespace CALVABEX {
 				}
 			}
 			UpdateButtons();
-			a1();
+			UpdateStatusBar();
 			this.btnRegisters.Enabled = true;
 			this.btnfolder.Enabled = false;
 
@@ -748,7 +748,7 @@ namespace CALVABEX {
 			if(hr>=0) {
                 playState = PlayState.Paused;
 				UpdateButtons();
-				a1();
+				UpdateStatusBar();
 			}
 		}
 		private void btnstop_Click(object sender, EventArgs e)
@@ -761,7 +761,7 @@ namespace CALVABEX {
 			if(hr>=0) {
                 playState = PlayState.Stopped;
 				UpdateButtons();
-				a1();
+				UpdateStatusBar();
 
                 // we need to clean up a bit
                 if (LogoPanel.Visible==false)            
@@ -790,7 +790,7 @@ namespace CALVABEX {
 			frameStep.Step(1, (object)null);
 
 			UpdateButtons();
-			a1();
+			UpdateStatusBar();
 		}
 
 		private void btnnextChap_Click(object sender, System.EventArgs e)
@@ -1172,7 +1172,7 @@ namespace CALVABEX {
 					case EventCode.EC_DVD_CHAPTER_START:		// Current chapter change.
 						#region  case EC_DVD_CHAPTER_START
 						currentChapter = lParam1;
-						a1();
+						UpdateStatusBar();
 
 						// Setting Value raises ValueChanged. The flag stops that handler from
 						// sending PlayChapter back to the navigator for a chapter it has just
@@ -1188,7 +1188,7 @@ namespace CALVABEX {
 						currentTitle = lParam1;
 						int timeCodeFlags = 0;
 						dvdInfo.GetTotalTitleTime(ref totalTime, ref timeCodeFlags);
-						this.a1();
+						this.UpdateStatusBar();
 						logForm.AddLog("Navigated to Title " + currentTitle.ToString());
 						}
 						break;
@@ -1235,7 +1235,7 @@ namespace CALVABEX {
 						// playback the registers are refreshed by the time-code events instead.
 						this.timer1.Enabled = currentDomain != DvdDomain.AM_DVD_TITLE_DOMAIN;
 
-                        a1();
+                        UpdateStatusBar();
 						//display numeric updown control
 						this.ChapterSelector.Visible = currentDomain == DvdDomain.AM_DVD_TITLE_DOMAIN;
 						}
@@ -1348,7 +1348,7 @@ namespace CALVABEX {
 						this.logForm.AddLog("Angle Stream now "+lParam2);
 						break;
 					case EventCode.EC_DVD_PLAYBACK_STOPPED:				// p1=reason
-						a1();
+						UpdateStatusBar();
 						timer1.Enabled = false;
 						btnRegisters.Enabled = false;
 						btnfolder.Enabled = true;

@@ -583,10 +583,8 @@ namespace CALVABEX {
 		[STAThread]
 		static void Main(string[] args) {
 			string cmdLine="";
-			{
-				if(args.Length==1)
-					cmdLine=args[0].Trim();
-			}
+			if(args.Length==1)
+				cmdLine=args[0].Trim();
 		
 			Application.Run(new MainForm(cmdLine)); 
 		}
@@ -599,13 +597,12 @@ namespace CALVABEX {
             Application.EnableVisualStyles();
 
             workingDir = Environment.CurrentDirectory;
-			short _val = IniFile.InitNetHelper(workingDir);
             // A positive return from InitNetHelper marks the helper as initialised.
-            helperReady = (_val > 0);
+            helperReady = IniFile.InitNetHelper(workingDir) > 0;
 
             // save the app info
-			IniFile.SetIniString("Version",Application.ProductVersion.ToString());
-			IniFile.SetIniString("CmdArg",args.ToString());
+			IniFile.SetIniString("Version",Application.ProductVersion);
+			IniFile.SetIniString("CmdArg",args);
 
 			// we want to open up automatically
 			if (args.Length > 1)
@@ -631,7 +628,7 @@ namespace CALVABEX {
             if (this.activated)
                 return;
             this.activated = true;
-            this.Text = string.Format("Jordan's DVD Payer.NET v{0}", Application.ProductVersion.ToString());
+            this.Text = string.Format("Jordan's DVD Payer.NET v{0}", Application.ProductVersion);
             // check for directX 8++
             if (!DirectX.IsInstalled()) {
                 MessageBox.Show(this, "DirectX 8.1 or later NOT installed!", "DVDPlayerNET Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Stop);
@@ -641,8 +638,7 @@ namespace CALVABEX {
 
             this.MainForm_Resize(sender, null);
             
-            short RegWinVisible = IniFile.GetIniBool("RegWinVisible");
-            if (RegWinVisible != 0)
+            if (IniFile.GetIniBool("RegWinVisible") != 0)
                 this.btnRegisters_Click(null, null);
 
             string cmdArg = this.dvdPath;
@@ -787,7 +783,7 @@ namespace CALVABEX {
 				mediaControl.Pause();
             playState = PlayState.Paused;
 
-			frameStep.Step(1, (object)null);
+			frameStep.Step(1, null);
 
 			UpdateButtons();
 			UpdateStatusBar();
@@ -905,8 +901,7 @@ namespace CALVABEX {
 			if(videoWindow==null)
 				return;
 
-			global::System.Drawing.Rectangle c =
-				this.ClientRectangle;
+			Rectangle c = this.ClientRectangle;
 			// The height equals panel1.Top, so the video stops just above the button panel, for
 			// example 325 in the designer layout.
 			videoWindow.SetWindowPosition(0,0,c.Right,c.Bottom-(c.Bottom-this.panel1.Top));
@@ -1010,7 +1005,7 @@ namespace CALVABEX {
 
 			if(frameStep == null)
 				return false;
-			int hr = frameStep.CanStep(0, (object)null);
+			int hr = frameStep.CanStep(0, null);
 			if(hr != 0) {
 				frameStep = null;
 				return false;
@@ -1142,9 +1137,8 @@ namespace CALVABEX {
 				hr = mediaEvent.GetEvent(ref lEventCode, ref lParam1, ref lParam2, 0);
 				if(hr <0)
 					return;
-				EventCode ev=lEventCode;
 
-				switch(ev) {
+				switch(lEventCode) {
 
 					case EventCode.EC_DVD_CURRENT_HMSF_TIME:		// current playback time
 						#region EC_DVD_CURRENT_HMSF_TIME
@@ -1572,10 +1566,9 @@ namespace CALVABEX {
 		{
 			if (ignoreChapterChange==false && dvdControl != null)
 			{
-				int tmp1=(int)ChapterSelector.Value;
 				// Chapter numbers are 1-based and limited by Maximum, which is set from the
 				// title's chapter count.
-				dvdControl.PlayChapter(tmp1, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, cmdContext);
+				dvdControl.PlayChapter((int)ChapterSelector.Value, DvdCmdFlags.DVD_CMD_FLAG_Flush | DvdCmdFlags.DVD_CMD_FLAG_Block, cmdContext);
 				this.btnplay.Select();
 			}
 		}

@@ -1219,9 +1219,10 @@ namespace CALVABEX {
 							hr = dvdInfo.GetNumberOfChapters(currentTitle, ref pNumChapters);
 							// Maximum is set before Value; setting Value to 1 while Maximum is
 							// below 1 would throw. As for CHAPTER_START, the flag keeps
-							// ValueChanged from sending PlayChapter(1) back to the navigator.
-							this.ChapterSelector.Maximum=pNumChapters;
+							// ValueChanged from sending a chapter back to the navigator, also
+							// when a lower Maximum cuts down the last title's chapter.
 							ignoreChapterChange=true;
+							this.ChapterSelector.Maximum=pNumChapters;
 							this.ChapterSelector.Value = 1;
 							ignoreChapterChange=false;
 						}

@@ -50,6 +50,8 @@ namespace CALVABEX.Tests
         {
             using (var p = Player.WithDisc(false, true, 0, 3, 2))
             {
+                Player.Ui(() => p.Get<NumericUpDown>("ChapterSelector").Value = 3);
+                Player.WaitFor(() => p.Status(1) == "3");
                 p.Click("btnDiskMenu");
                 Player.WaitFor(() => p.Status(5) == "VMG-Menu");
                 Assert.Equal(new[] { "1", "2" }, new[] { p.Status(0), p.Status(1) });
@@ -62,6 +64,9 @@ namespace CALVABEX.Tests
                 p.Call("MainForm_MouseDown", null, LastButton(p));
                 Player.WaitFor(() => p.Status(5) == "Title" && p.Status(0) == "2");
                 Assert.Contains("Navigated from Menu", p.Log);
+                // the title of 2 chapters starts at its first, though chapter 3 was playing before
+                Thread.Sleep(300);
+                Assert.Equal("1", p.Status(1));
             }
         }
 

@@ -4,8 +4,6 @@ namespace CALVABEX {
 
     public partial class MainForm {
 
-        static readonly string[] domainNames = { null, "First Play", "VMG-Menu", "VTS-Menu", "Title", "Stop" };
-
         /// <summary>
         /// Refreshes the status bar from the play state, the position on the disc and the
         /// current video attributes.
@@ -28,8 +26,9 @@ namespace CALVABEX {
                 case PlayState.Stopped: this.statusBarPanel6.Text = "Stopped"; break;
                 default: this.statusBarPanel6.Text = null; break;
             }
-            int domain = (int)this.currentDomain;
-            this.statusBarPanel9.Text = open && domain > 0 && domain < domainNames.Length ? domainNames[domain] : null;
+            // the domain panel is set by the domain change event
+            if (!open)
+                this.statusBarPanel9.Text = null;
 
             DvdVideoAttributes video = default(DvdVideoAttributes);
             if (!open || this.dvdInfo.GetCurrentVideoAttributes(ref video) < 0) {

@@ -1211,6 +1211,7 @@ namespace CALVABEX {
 
 						}
 						logForm.AddLog("Navigated to " +domain + " Domain" );
+						this.statusBarPanel9.Text = domain;
 						if(currentDomain == DvdDomain.AM_DVD_TITLE_DOMAIN ) {
 							int pNumChapters = 0;
 							// The chapter count is read for currentTitle, which comes from the
